@@ -1,0 +1,67 @@
+using Common;
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace StartScreen
+{
+    static class Program
+    {
+        /* These two functions bring an already open application instance to the front.
+        */
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        private static extern bool ShowWindow(IntPtr hWnd, Int32 nCmdShow);
+
+        [STAThread]
+        static void Main()
+        {
+            try
+            {
+                /* Get application name */
+                var appName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+
+                /* Checks for multiple instances of the application */
+                var openApp = System.Diagnostics.Process.GetProcessesByName(appName);
+                // The list includes this process, so it is never empty.
+                var packagePopApp = openApp[0];
+
+                // Matching is by process name only, so any running process with the same name
+                // counts as an open instance.
+                if (openApp.Length > 1)
+                {
+                    MessageBox.Show("The tool is already open.");
+                    SetForegroundWindow(packagePopApp.MainWindowHandle);
+                    // 9 is SW_RESTORE, which un-minimizes the window.
+                    ShowWindow(packagePopApp.MainWindowHandle, 9);
+                    return;
+                }
+
+                /* If no other instances, run the application */
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+
+                var provider = FeatureCfg.FeatCfg_GetProvider();
+
+                // This provider skips the start screen and runs the updater as the main form.
+                if (provider == FeatureCfg.Providers.Common)
+                {
+                    Parallel_FWU.MainForm frmFWU = new Parallel_FWU.MainForm("");
+                    Application.Run(frmFWU);
+                }
+                else
+                {
+                    Application.Run(new Start());
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Main exception: " + ex.ToString());
+                // Rethrown after the message so startup still fails with the original exception.
+                throw;
+            }
+        }
+    }
+}
