@@ -8,7 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using Common;
 using Common.Error;
-using Common.Ros;
+using static Common.Ros;
 using System.Linq;
 
 namespace DebugReport
@@ -129,7 +129,7 @@ namespace DebugReport
 
         ~DebugReport()
         {
-            hid.unregisterForDeviceNotifications(hid.DeviceInformation.deviceNotificationHandle);
+            hid.unregisterForDeviceNotifications(hid.DeviceInformation.DeviceNotificationHandle);
             hid.usbEvent -= UsbEventHandlerCallback;
             worker.DoWork -= BackgroundTask;
             worker.RunWorkerCompleted -= WorkCompleted;
@@ -144,9 +144,9 @@ namespace DebugReport
 
             //Send swInfoReq
             InfoReqType swInfoReq = new InfoReqType();
-            swInfoReq.Primitive = RosPrimitiveType.SERIAL_SW_INFO_REQ;
+            swInfoReq.Primitive = RosPrimitiveType.SERIAL_FWU_INFO_REQ;
             // Software info is requested once, each time the worker starts.
-            hid.SendMail(swInfoReq, TaskIdentifier.PHYSINT_SERIAL_TASK, typeof(InfoReqType), PROG_ID);
+            hid.SendMail(swInfoReq, TaskIdentifier.SERIAL_FWU_TASK, typeof(InfoReqType), PROG_ID);
 
             while (true)
             {
@@ -170,7 +170,7 @@ namespace DebugReport
 
                     switch (primitive)
                     {
-                        case (RosPrimitiveType.SERIAL_SW_INFO_CFM):
+                        case (RosPrimitiveType.SERIAL_FWU_INFO_CFM):
                             {
                                 String swInfo = HandleDebugReportInfoCfm(receivedMessage);
                                 UpdateHSInfoLabel(swInfo);
@@ -327,8 +327,9 @@ namespace DebugReport
 
         }
 
-        private void UsbEventHandlerCallback(Object o, WFF_GenericHID_Communication_Library.WFF_GenericHID_Communication_Library.deviceInformationStructure info)
+        private void UsbEventHandlerCallback(Object o, WFF_GenericHID_Communication_Library.WFF_GenericHID_Communication_Library.UsbEventArgs e)
         {
+            var info = e.Info;
             if (info.deviceAttached)
             {
                 // A second handset attached while one is open is ignored.
@@ -345,8 +346,8 @@ namespace DebugReport
 
                     //Send swInfoReq                    
                     InfoReqType swInfoReq = new InfoReqType();
-                    swInfoReq.Primitive = RosPrimitiveType.SERIAL_SW_INFO_REQ;
-                    hid.SendMail(swInfoReq, TaskIdentifier.PHYSINT_SERIAL_TASK, typeof(InfoReqType), PROG_ID);
+                    swInfoReq.Primitive = RosPrimitiveType.SERIAL_FWU_INFO_REQ;
+                    hid.SendMail(swInfoReq, TaskIdentifier.SERIAL_FWU_TASK, typeof(InfoReqType), PROG_ID);
 
 
                 }
@@ -388,7 +389,7 @@ namespace DebugReport
 
             // Only RsOk starts the transfer. Any other status sends no data request, so nothing
             // more arrives for this report.
-            if (mail.Status == RsStatusType.RsOk)
+            if (mail.Status == RsStatusType.RSS_SUCCESS)
             {
                 // Reset received bytes counter 
                 numberOfReceivedBytes = 0;
