@@ -11,7 +11,8 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using WFF_GenericHID_Communication_Library;
-using Common.Ros;
+using static Common.Ros;
+using static BRIDATIA.SelectDownloadMenu;
 
 namespace AutoConfig
 {
@@ -204,7 +205,7 @@ namespace AutoConfig
         /// </summary>
         ~ConfigureHs()
         {
-            hid.unregisterForDeviceNotifications(hid.DeviceInformation.deviceNotificationHandle);
+            hid.unregisterForDeviceNotifications(hid.DeviceInformation.DeviceNotificationHandle);
             hid.usbEvent -= this.UsbEventHandlerCallback;
             worker.DoWork -= BackgroundTask;
             worker.RunWorkerCompleted -= WorkCompleted;
@@ -399,8 +400,9 @@ namespace AutoConfig
         /// treated as an arrival. With a path stored, it counts as a removal only when the path
         /// matches, so events for other devices are ignored.
         /// </summary>
-        private void UsbEventHandlerCallback(object o, Hid.deviceInformationStructure info)
+        private void UsbEventHandlerCallback(object o, Hid.UsbEventArgs e)
         {
+            var info = e.Info;
             if (!this.IsHandsetConnected())
             {
                 USBConnected = true;
@@ -553,7 +555,7 @@ namespace AutoConfig
             AutoConfigStartReqType startReq = new AutoConfigStartReqType();
             startReq.Primitive = RosPrimitiveType.NVS_START_REQ;
 
-            retVal = this.hid.SendMail(startReq, TaskIdentifier.AUTO_CONFIG_TASK, typeof(AutoConfigStartReqType), PROG_ID);
+            retVal = this.hid.SendMail(startReq, TaskIdentifier.CONFIG_NVS_TASK, typeof(AutoConfigStartReqType), PROG_ID);
             Debug.WriteLine("Auto Config - SendStartReq, retVal: " + retVal);
             return retVal;
         }
@@ -569,7 +571,7 @@ namespace AutoConfig
             AutoConfigStartReqType startReq = new AutoConfigStartReqType();
             startReq.Primitive = RosPrimitiveType.NVS_RESTART_REQ;
 
-            retVal = this.hid.SendMail(startReq, TaskIdentifier.AUTO_CONFIG_TASK, typeof(AutoConfigStartReqType), PROG_ID);
+            retVal = this.hid.SendMail(startReq, TaskIdentifier.CONFIG_NVS_TASK, typeof(AutoConfigStartReqType), PROG_ID);
             Debug.WriteLine("Auto Config - SendRestartReq, retVal: " + retVal);
             return retVal;
         }
@@ -583,12 +585,12 @@ namespace AutoConfig
 
             AutoConfigReadReqType readReq = new AutoConfigReadReqType();
             readReq.Primitive = RosPrimitiveType.NVS_READ_REQ;
-            readReq.mode = ConfigNvsModeType.NVS_READ_SELECTED;
+            readReq.mode = ConfigNvsModeType.CONFIGNVS_MODE_CFG;
             // numberOfReceivedBytes counts the header too. For example, after the start confirm it
             // is 26, so the offset is 0. After a 128-byte chunk it is 154, so the offset is 128.
             readReq.thisOffset = numberOfReceivedBytes - LENGTH_OF_MODELVERSION;
 
-            this.hid.SendMail(readReq, TaskIdentifier.AUTO_CONFIG_TASK, typeof(AutoConfigReadReqType), PROG_ID);
+            this.hid.SendMail(readReq, TaskIdentifier.CONFIG_NVS_TASK, typeof(AutoConfigReadReqType), PROG_ID);
             return retVal;
         }
 
@@ -601,10 +603,10 @@ namespace AutoConfig
 
             AutoConfigReadReqType readReq = new AutoConfigReadReqType();
             readReq.Primitive = RosPrimitiveType.NVS_READ_REQ;
-            readReq.mode = ConfigNvsModeType.NVS_READ_ALL;
+            readReq.mode = ConfigNvsModeType.CONFIGNVS_MODE_ALL;
             readReq.thisOffset = numberOfReceivedBytes - LENGTH_OF_MODELVERSION;
 
-            this.hid.SendMail(readReq, TaskIdentifier.AUTO_CONFIG_TASK, typeof(AutoConfigReadReqType), PROG_ID);
+            this.hid.SendMail(readReq, TaskIdentifier.CONFIG_NVS_TASK, typeof(AutoConfigReadReqType), PROG_ID);
             return retVal;
         }
 
@@ -621,7 +623,7 @@ namespace AutoConfig
 
             AutoConfigWriteReqType writeReq = new AutoConfigWriteReqType();
             writeReq.Primitive = RosPrimitiveType.NVS_WRITE_REQ;
-            writeReq.mode = ConfigNvsModeType.NVS_WRITE_ALL;
+            writeReq.mode = ConfigNvsModeType.CONFIGNVS_MODE_ALL;
             // For example, with a 300-byte file and an offset of 28, 272 bytes remain and 128 are
             // sent. At an offset of 284, 16 remain and all 16 are sent.
             writeReq.thisLength = ((this.uploadToHs1.FileBuffer.Length - this.bytesToSendOffset) < CONFIGNVS_MAX_DATA_SIZE) ? (ushort)(this.uploadToHs1.FileBuffer.Length - this.bytesToSendOffset) : (ushort)CONFIGNVS_MAX_DATA_SIZE;
@@ -630,7 +632,7 @@ namespace AutoConfig
             // offset 0.
             writeReq.thisOffset = this.bytesToSendOffset - (LENGTH_OF_MODELVERSION + 2);
 
-            if (retVal = this.hid.SendMail(writeReq, TaskIdentifier.AUTO_CONFIG_TASK, typeof(AutoConfigWriteReqType), PROG_ID))
+            if (retVal = this.hid.SendMail(writeReq, TaskIdentifier.CONFIG_NVS_TASK, typeof(AutoConfigWriteReqType), PROG_ID))
             {
                 // The offset advances only when SendMail reports success. A chunk that failed to
                 // send is sent again from the same offset.
@@ -646,7 +648,7 @@ namespace AutoConfig
             this.timerInfoCfm.Start();
             InfoReqType infoReq = new InfoReqType();
             infoReq.Primitive = RosPrimitiveType.SERIAL_FWU_INFO_REQ;
-            this.hid.SendMail(infoReq, TaskIdentifier.DECT_HSCPROXY_TASK, typeof(InfoReqType), PROG_ID);
+            this.hid.SendMail(infoReq, TaskIdentifier.SERIAL_FWU_TASK, typeof(InfoReqType), PROG_ID);
         }
         #endregion
 
@@ -796,7 +798,6 @@ namespace AutoConfig
                         break;
 
                     case CallbackState.READ_ALL_STATE:
-                        this.numberOfReceivedBytes = 0;
                         this.SendReadAllReq();
                         this.Invoke(new Action(() => configureHsProgress.Show()));
                         break;

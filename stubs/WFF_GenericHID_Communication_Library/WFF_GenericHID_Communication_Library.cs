@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace WFF_GenericHID_Communication_Library
@@ -34,6 +33,7 @@ namespace WFF_GenericHID_Communication_Library
 
         private readonly int vid;
         private readonly int pid;
+        private readonly string folder = SimulatedHandset.Folder;
         private SimulatedHandset device;
         private volatile bool readOpen, writeOpen;
         private System.Windows.Forms.Timer watcher;
@@ -47,7 +47,7 @@ namespace WFF_GenericHID_Communication_Library
 
         public List<deviceInformationStructure> listHidDevices()
         {
-            return SimulatedHandset.List(vid, pid).Select(h => new deviceInformationStructure
+            return SimulatedHandset.List(folder, vid, pid).Select(h => new deviceInformationStructure
             {
                 devicePathName = h.Path, serialNumber = h.Serial, deviceAttached = true
             }).ToList();
@@ -98,7 +98,6 @@ namespace WFF_GenericHID_Communication_Library
                     return true;
                 }
             }
-            Thread.Sleep(10);
             return false;
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace UnifiedSupportTool.Tests
 {
     /// <summary>Puts the shipped data where the program reads it (%APPDATA%\UnifiedSupportTool).</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -37,6 +38,57 @@ namespace UnifiedSupportTool.Tests
                 System.Threading.Thread.Sleep(10);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Runs the action while answering the modal windows it opens: a file dialog gets the file
+        /// name and its Open/Save button; a message box is closed. Returns the message boxes' texts.
+        /// </summary>
+        public static System.Collections.Generic.List<string> Answering(Action action, string fileName = null)
+        {
+            var messages = new System.Collections.Generic.List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.GetType().Name == "MessageBoxForm")
+                    {
+                        messages.Add(Field<string>(form, "msgbox_text"));
+                        form.BeginInvoke(new Action(form.Close));
+                        return;
+                    }
+                    var all = new System.Collections.Generic.List<Control>();
+                    Collect(form, all);
+                    ComboBox name = all.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                    Button ok = all.OfType<Button>().FirstOrDefault(b => b.Text == "Save" || b.Text == "Open" || b.Text == "&Save" || b.Text == "&Open");
+                    if (name != null && ok != null && fileName != null)
+                    {
+                        name.Text = fileName;
+                        ok.PerformClick();
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                timer.Stop();
+            }
+            return messages;
+        }
+
+        private static void Collect(Control parent, System.Collections.Generic.List<Control> all)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                all.Add(c);
+                Collect(c, all);
+            }
         }
 
         /// <summary>A new folder of simulated handsets, named by UST_HANDSETS for the code under test.</summary>

@@ -27,5 +27,6 @@ namespace BRIDATIA
         public ushort slotNumber;
         //if it is an old FlashLoader
         public bool isOldLoader;
+        public bool EnableFwuOverRadio;
     }
 }

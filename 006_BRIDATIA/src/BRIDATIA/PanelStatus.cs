@@ -73,3 +73,22 @@ namespace FlashLoader
 
     public class SlotStatusFinal : BRIDATIA.PanelStatusFinal { }
 }
+
+namespace AutoConfig
+{
+    public class ConfigureHsProgress : BRIDATIA.PanelStatusProgress { }
+
+    public class ConfigureHsWriteProgress : BRIDATIA.PanelStatusProgress { }
+
+    public class ConfigureHsFinal : BRIDATIA.PanelStatusFinal { }
+
+    public class ConfigureHsWriteFinal : BRIDATIA.PanelStatusFinal { }
+
+    /// <summary>Chooses the configuration file to upload; FileBuffer is null until one is read.</summary>
+    public class uploadToHs : BRIDATIA.SelectDownloadMenu
+    {
+        public uploadToHs(FileType type) : base(type) { }
+
+        public byte[] FileBuffer { get { return FwFileBuffer; } }
+    }
+}
