@@ -46,9 +46,9 @@ namespace StartScreen
                 var provider = FeatureCfg.FeatCfg_GetProvider();
 
                 // This provider skips the start screen and runs the updater as the main form.
-                if (provider == FeatureCfg.Providers.Common)
+                if (provider == FeatureCfg.Providers.PROVIDER_NEC)
                 {
-                    Parallel_FWU.MainForm frmFWU = new Parallel_FWU.MainForm("");
+                    BRIDATIA.MainForm frmFWU = new BRIDATIA.MainForm("", "");
                     Application.Run(frmFWU);
                 }
                 else

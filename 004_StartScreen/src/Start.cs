@@ -27,7 +27,7 @@ namespace StartScreen
             int formHeight = 174;
 
             /* FWU Button */
-            if (FeatureCfg.FeatCfg_IsAllowed(FeatureCfg.Features.FWU) == true)
+            if (FeatureCfg.FeatCfg_IsAllowed(FeatureCfg.Features.FEATURE_BRIDATIA) == true)
             {
                 buttonStartFWU.Visible = true;
                 buttonStartFWU.Enabled = true;
@@ -42,7 +42,7 @@ namespace StartScreen
             }
 
             /* FACTORY Button */
-            if (FeatureCfg.FeatCfg_IsAllowed(FeatureCfg.Features.AutoConfiguration) == true)
+            if (FeatureCfg.FeatCfg_IsAllowed(FeatureCfg.Features.FEATURE_AUTO_CONFIGURATION) == true)
             {
                 buttonAutoConfiguration.Visible = true;
                 buttonAutoConfiguration.Enabled = true;
@@ -57,7 +57,7 @@ namespace StartScreen
             }
 
             /* DEBUGGING AND INFORMATION Button */
-            if (FeatureCfg.FeatCfg_IsAllowed(FeatureCfg.Features.DebugAndInformation) == true)
+            if (FeatureCfg.FeatCfg_IsAllowed(FeatureCfg.Features.FEATURE_DEBUG_REPORT) == true)
             {
                 buttonDebugAndInformation.Visible = true;
                 buttonDebugAndInformation.Enabled = true;
@@ -79,7 +79,7 @@ namespace StartScreen
 
         private void buttonStartFWU_Click(object sender, EventArgs e)
         {
-            Parallel_FWU.MainForm FWU = new Parallel_FWU.MainForm("");
+            BRIDATIA.MainForm FWU = new BRIDATIA.MainForm("", "");
 
             FWU.Show();
             // Hide rather than Close: this form is the one passed to Application.Run, and closing

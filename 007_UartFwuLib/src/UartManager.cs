@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 
-namespace UartFwuLib
+namespace FlashLoader
 {
     public class UartManager
     {
@@ -16,8 +16,18 @@ namespace UartFwuLib
 
         private System.Timers.Timer comPortTimer;
 
-        public delegate void deviceAddedEventsHandler(object sender, string port);
-        public delegate void deviceRemovedEventsHandler(object sender, string port);
+        public class DeviceAddedEventArgs : EventArgs
+        {
+            public string Port;
+        }
+
+        public class DeviceRemovedEventArgs : EventArgs
+        {
+            public string Port;
+        }
+
+        public delegate void deviceAddedEventsHandler(object sender, DeviceAddedEventArgs e);
+        public delegate void deviceRemovedEventsHandler(object sender, DeviceRemovedEventArgs e);
 
         public event deviceAddedEventsHandler deviceAddedEvent;
         public event deviceRemovedEventsHandler deviceRemovedEvent;
@@ -120,6 +130,11 @@ namespace UartFwuLib
             }
         }
 
+        public void Dispose()
+        {
+            comPortTimer.Dispose();
+        }
+
         /// <summary>
         /// Elapsed fires on a thread-pool thread, so subscribers receive the added and removed
         /// events on that thread, not the caller's.
@@ -142,7 +157,7 @@ namespace UartFwuLib
             // The event is null while nothing is subscribed, and then no notice is raised.
             if (deviceAddedEvent != null)
             {
-                deviceAddedEvent(this, port);
+                deviceAddedEvent(this, new DeviceAddedEventArgs { Port = port });
             }
         }
 
@@ -154,7 +169,7 @@ namespace UartFwuLib
         {
             if (deviceRemovedEvent != null)
             {
-                deviceRemovedEvent(this, port);
+                deviceRemovedEvent(this, new DeviceRemovedEventArgs { Port = port });
             }
         }
     }

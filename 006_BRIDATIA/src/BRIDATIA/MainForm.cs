@@ -6,7 +6,7 @@ using System.IO;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using ToolConfig;
+using static BRIDATIA.ToolConfig;
 using System.Threading.Tasks;
 using WFF_GenericHID_Communication_Library;
 using Common;
@@ -1479,9 +1479,9 @@ namespace BRIDATIA
                     FL7Slot uartslot = (FL7Slot)obj;
                     switch (uartslot.State)
                     {
-                        case FL7Slot.HandsetStateType.UPDATE_STATE_ERASE:
-                        case FL7Slot.HandsetStateType.UPDATE_STATE_TRANSFER:
-                        case FL7Slot.HandsetStateType.UPDATE_STATE_APPLY:
+                        case FL7Slot.HandsetStateType.HANDSET_ERASING:
+                        case FL7Slot.HandsetStateType.HANDSET_TRANSFERING:
+                        case FL7Slot.HandsetStateType.HANDSET_APPLYING:
                             // Disable USB mode, file settings
                             EnableControl(usbTabPage, false);
                             EnableControl(mainSelectDlGroupBox, false);

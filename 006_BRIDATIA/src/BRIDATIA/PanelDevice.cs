@@ -1,4 +1,5 @@
 using System;
+using static Common.Ros;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -356,7 +357,7 @@ namespace BRIDATIA
         {
             string msg = "Not supported by this firmware";
             
-            if (Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.IOP_Handling))
+            if (Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.FEATURE_FWU_BLOCKING))
             {
                 FwuBlocking fwub = new FwuBlocking(FwuComm);
                 if (fwub.UpdateNotAllowed())
@@ -372,7 +373,7 @@ namespace BRIDATIA
             
             // The final status panel shows the error only when the IOP feature is on. The progress
             // text is always set.
-            if (Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.IOP_Handling))
+            if (Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.FEATURE_FWU_BLOCKING))
                 PanelStatusFinal1.Invoke(new Action(() => PanelStatusFinal1.SetToFWUFileError(msg)));
 
             TextBoxProgressInfoText = msg;
@@ -435,7 +436,7 @@ namespace BRIDATIA
             }
             else
             {
-                if (Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.IOP_Handling))
+                if (Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.FEATURE_FWU_BLOCKING))
                 {
                     FwuBlocking fwub = new FwuBlocking(FwuComm);
 
@@ -510,19 +511,19 @@ namespace BRIDATIA
 
             switch (pi.Primitive)
             {
-                case PrimitiveType.SERIAL_FWU_START_CFM:
+                case RosPrimitiveType.SERIAL_FWU_START_CFM:
                     panelStatusProgress.SetProgressToTransfering();
                     State = HandsetStateType.HANDSET_TRANSFERING;
                     break;
-                case PrimitiveType.SERIAL_FWU_PACKET_CFM:
+                case RosPrimitiveType.SERIAL_FWU_PACKET_CFM:
                     panelStatusProgress.SetProgressValue(GetProgessPercentage());
                     break;
-                case PrimitiveType.SERIAL_FWU_ERASE_CFM:
+                case RosPrimitiveType.SERIAL_FWU_ERASE_CFM:
                     UpdateInProgress = true;
                     // The erase value is clamped to 100 so the bar never goes past full.
-                    panelStatusProgress.SetProgressToErasing((UInt16)Math.Min((UInt16)pi.InfoData, 100));
+                    panelStatusProgress.SetProgressToErasing((UInt16)Math.Min((UInt16)pi.InfoData, (UInt16)100));
                     break;
-                case PrimitiveType.SERIAL_FWU_INFO_CFM:
+                case RosPrimitiveType.SERIAL_FWU_INFO_CFM:
                     {
                         String infoNew = (String)pi.InfoData;
                         this.TextBoxProgressInfoText = "";
@@ -594,7 +595,7 @@ namespace BRIDATIA
                         }
                     }
                     break;
-                case PrimitiveType.SERIAL_FWU_FINISH_CFM:
+                case RosPrimitiveType.SERIAL_FWU_FINISH_CFM:
                     {
                         Byte finishStatus = (Byte)pi.InfoData;
 
@@ -694,11 +695,11 @@ namespace BRIDATIA
                     if ((decoded = FwuComm.AlvovikEap.AssembleFrame(bytes)) != null)
                     {
                         byte[] receiveFrame = FwuComm.AlvovikEap.DecodeFrame(decoded);
-                        PrimitiveType primitive = (PrimitiveType)BitConverter.ToUInt16(receiveFrame, 0);
+                        RosPrimitiveType primitive = (RosPrimitiveType)BitConverter.ToUInt16(receiveFrame, 0);
 
                         switch (primitive)
                         {
-                            case PrimitiveType.SERIAL_FWU_START_CFM:
+                            case RosPrimitiveType.SERIAL_FWU_START_CFM:
                                 State = HandsetStateType.HANDSET_TRANSFERING;
                                 packageNr = 0;
                                 // Progress is reported once per percent of the image. Packages per
@@ -712,18 +713,18 @@ namespace BRIDATIA
                                                                          / ((double)fwuComm.LocalHSinfo.iPackageSize * 100));
 
                                 FwuComm.HandleSerialFwuStartCfm(receiveFrame);
-                                workerOwn.ReportProgress(0, new ProgressInfo(PrimitiveType.SERIAL_FWU_START_CFM, null));
+                                workerOwn.ReportProgress(0, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_START_CFM, null));
                                 break;
-                            case PrimitiveType.SERIAL_FWU_STOP_CFM:
+                            case RosPrimitiveType.SERIAL_FWU_STOP_CFM:
                                 State = HandsetStateType.HANDSET_WAITING;
                                 packageNr = 0;
                                 FwuComm.HandleSerialFwuStopCfm(receiveFrame);
                                 break;
-                            case PrimitiveType.SERIAL_FWU_PACKET_CFM:
+                            case RosPrimitiveType.SERIAL_FWU_PACKET_CFM:
                                 // Reports progress only on whole-percent boundaries so the UI
                                 // thread is not flooded with one message per package.
                                 if (packageNr % (int)packagesPerPercentage == 0)
-                                    workerOwn.ReportProgress(0, new ProgressInfo(PrimitiveType.SERIAL_FWU_PACKET_CFM, packageNr));
+                                    workerOwn.ReportProgress(0, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_PACKET_CFM, packageNr));
 
                                 // Every second percent the slot and progress are pushed to the
                                 // handset's own display. With 20 packages per percent that is
@@ -739,7 +740,7 @@ namespace BRIDATIA
                                 //We use request package, only packages with pagenr equal and larger than 2 are acked, this is to insure enough time for buffer copy
                                 packageNr = FwuComm.HandleSerialFwuPackageCfm(receiveFrame);
                                 break;
-                            case PrimitiveType.SERIAL_FWU_INFO_CFM:
+                            case RosPrimitiveType.SERIAL_FWU_INFO_CFM:
                                 {
                                     FwuComm.StopTimers(); // Make sure no timers are running
                                     String infoTxt = FwuComm.HandleSerialFwuInfoCfm(receiveFrame);
@@ -851,10 +852,10 @@ namespace BRIDATIA
 
                                     // The report is sent even when no file is loaded, so the
                                     // device info text always refreshes.
-                                    workerOwn.ReportProgress(progress, new ProgressInfo(PrimitiveType.SERIAL_FWU_INFO_CFM, infoTxt));
+                                    workerOwn.ReportProgress(progress, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_INFO_CFM, infoTxt));
                                 }
                                 break;
-                            case PrimitiveType.SERIAL_FWU_ERASE_CFM:
+                            case RosPrimitiveType.SERIAL_FWU_ERASE_CFM:
                                 {
                                     UInt16 EraseProgress = FwuComm.HandleSerialFwuEraseCfm(receiveFrame);
                                     // The sleep in milliseconds reuses the tick constant, so each
@@ -864,21 +865,21 @@ namespace BRIDATIA
                                     // Only erase values that are multiples of 5 reach the progress
                                     // bar. Any other values are read but not shown.
                                     if (EraseProgress % PACKAGES_PER_ERASE_PROGRESS_BAR_TICK == 0)
-                                        workerOwn.ReportProgress(0, new ProgressInfo(PrimitiveType.SERIAL_FWU_ERASE_CFM, EraseProgress));
+                                        workerOwn.ReportProgress(0, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_ERASE_CFM, EraseProgress));
                                 }
                                 break;
-                            case PrimitiveType.SERIAL_FWU_FINISH_CFM:
+                            case RosPrimitiveType.SERIAL_FWU_FINISH_CFM:
                                 {
                                     byte transferStatus = FwuComm.HandleSerialFwuFinishCfm(receiveFrame);
-                                    workerOwn.ReportProgress(0, new ProgressInfo(PrimitiveType.SERIAL_FWU_FINISH_CFM, transferStatus));
+                                    workerOwn.ReportProgress(0, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_FINISH_CFM, transferStatus));
                                 }
                                 break;
-                            case PrimitiveType.SERIAL_FWU_UI_SLOT_INFO_REQ:
+                            case RosPrimitiveType.SERIAL_FWU_UI_SLOT_INFO_REQ:
                                 {
                                     FwuComm.HandleSerialFwuUiSlotInfoReq(hidPanelId, GetProgessPercentage());
                                 }
                                 break;
-                            case PrimitiveType.ALVOVIK_EAP_HW_TEST_CFM:
+                            case RosPrimitiveType.ALVOVIK_EAP_HW_TEST_CFM:
                                 FwuComm.HandleProdTestCfm(receiveFrame);
                                 break;
 
@@ -966,7 +967,7 @@ namespace BRIDATIA
                     // If OldDowngradeblock is not satisfied the BRIDATIA version is deemed as not supported
                     res = OldDowngradeBlockCheck();
                     
-                    if (!res || !Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.IOP_Handling))
+                    if (!res || !Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.FEATURE_FWU_BLOCKING))
                         break;
 
                     FwuBlocking fwubG566 = new FwuBlocking(FwuComm);
@@ -980,7 +981,7 @@ namespace BRIDATIA
                     // If OldDowngradeblock is not satisfied the BRIDATIA version is deemed as not supported
                     res = OldDowngradeBlockCheck();
                     
-                    if (!res || !Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.IOP_Handling))
+                    if (!res || !Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.FEATURE_FWU_BLOCKING))
                         break;
 
                     FwuBlocking fwubI766 = new FwuBlocking(FwuComm);
@@ -991,7 +992,7 @@ namespace BRIDATIA
 
                 case "8262DECT":
                     // There is no need to perform an OldDowngradeblock check as the 8262 FW update is not compatible in any way with older 8262 firmware revision
-                    if (!Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.IOP_Handling))
+                    if (!Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.FEATURE_FWU_BLOCKING))
                         break;
 
                     FwuBlocking fwub8262 = new FwuBlocking(FwuComm);

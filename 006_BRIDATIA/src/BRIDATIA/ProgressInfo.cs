@@ -1,3 +1,5 @@
+using static Common.Ros;
+
 namespace BRIDATIA
 {
     public class ProgressInfo
@@ -5,10 +7,10 @@ namespace BRIDATIA
         /// <summary>
         /// Says how InfoData should be read.
         /// </summary>
-        public PrimitiveType Primitive { get; set; }
+        public RosPrimitiveType Primitive { get; set; }
         public object InfoData { get; set; }
 
-        public ProgressInfo(PrimitiveType primitive, object infoData)
+        public ProgressInfo(RosPrimitiveType primitive, object infoData)
         {
             Primitive = primitive;
             InfoData = infoData;
