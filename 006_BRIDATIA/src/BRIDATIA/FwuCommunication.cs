@@ -286,7 +286,8 @@ namespace BRIDATIA
             packet.Primitive = RosPrimitiveType.SERIAL_FWU_PACKET_REQ;
             packet.iPackageNr = packageNr;
             packet.iLength = (UInt16)Math.Min(size, LocalSettings.memoryStream.Length - offset);
-            Array.Copy(LocalSettings.memoryStream.GetBuffer(), offset, packet.Data, 0, packet.iLength);
+            LocalSettings.memoryStream.Position = offset;
+            LocalSettings.memoryStream.Read(packet.Data, 0, packet.iLength);
             LocalSettings.LastTxPackage = packet;
             SendMail(packet, TaskIdentifier.SERIAL_FWU_TASK);
         }

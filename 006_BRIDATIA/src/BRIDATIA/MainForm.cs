@@ -1844,7 +1844,8 @@ namespace BRIDATIA
             this.preferencesToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.cleanUpUIToolStripMenuItem,
             this.preferencesAutoToolStripMenuItem,
-            this.automaticallyStartUpgradeToolStripMenuItem});
+            this.automaticallyStartUpgradeToolStripMenuItem,
+            this.configurationToolStripMenuItem});
             this.preferencesToolStripMenuItem.Name = "preferencesToolStripMenuItem";
             this.preferencesToolStripMenuItem.Size = new System.Drawing.Size(80, 20);
             this.preferencesToolStripMenuItem.Text = "Preferences";

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using BRIDATIA;
+using Xunit;
+
+namespace UnifiedSupportTool.Tests
+{
+    public class FwuTests
+    {
+        public static byte[] Image(int length)
+        {
+            return Enumerable.Range(0, length).Select(i => (byte)(i * 13 + 5)).ToArray();
+        }
+
+        /// <summary>A .bin as SelectDownloadMenu reads it: version, branch, CRC16, flags, label, image.</summary>
+        public static string WriteBin(string folder, byte[] image, ushort version = 0x5590, string label = "8242 V55.90", ushort? crc = null)
+        {
+            string path = Path.Combine(folder, "fw.bin");
+            var bytes = new List<byte>();
+            bytes.AddRange(BitConverter.GetBytes(version));
+            bytes.AddRange(BitConverter.GetBytes((ushort)0x0005));
+            bytes.AddRange(BitConverter.GetBytes(crc ?? FwuCommunication.Crc16(image)));
+            bytes.Add(0);
+            bytes.Add((byte)label.Length);
+            bytes.AddRange(Encoding.ASCII.GetBytes(label));
+            bytes.AddRange(image);
+            File.WriteAllBytes(path, bytes.ToArray());
+            return path;
+        }
+
+        public static Dictionary<string, PanelDevice> Panels(MainForm form)
+        {
+            return Ui.Field<Dictionary<string, PanelDevice>>(form, "ListOfConnectedDevices");
+        }
+
+        [Fact]
+        public void StartUpdatesTheHandsetOverUsb()
+        {
+            AppData.Install();
+            string folder = Ui.NewHandsetFolder();
+            string handset = Ui.AddHandset(folder, "hs1", "ab12", version: "5581");
+            byte[] image = Image(4096);
+            string bin = WriteBin(folder, image);
+            using (var form = new MainForm("", ""))
+            {
+                form.Show();
+                Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
+                PanelDevice panel = Panels(form).Values.Single();
+                Assert.True(Ui.WaitFor(() => panel.DeviceInfoDataTextBox.Text.Contains("0x5581")));
+                var menu = Ui.Field<SelectDownloadMenu>(form, "usbSelectDownloadMenu1");
+                Ui.Answering(() => Ui.Field<Button>(menu, "browseButton").PerformClick(), bin);
+                Assert.Equal("0x5590", panel.FwuComm.LocalSettings.selectedFileFwVersion);
+                Ui.Field<Button>(panel, "buttonForcedStart").PerformClick();
+                Assert.True(Ui.WaitFor(() => panel.State == HandsetStateType.HANDSET_UPDATE_COMPLETED, 30000));
+                Assert.True(Ui.WaitFor(() => panel.PanelStatusFinal1.Result == "Completed"));
+                Assert.Equal(image, File.ReadAllBytes(Path.ChangeExtension(handset, "flash")));
+                Assert.Contains("version=5590", File.ReadAllLines(handset));
+            }
+        }
+    }
+}
