@@ -25,7 +25,7 @@ namespace Parallel_FWU
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false); 
-            Application.Run(new MainForm(AutoUpdateFile));
+            Application.Run(new global::BRIDATIA.MainForm(AutoUpdateFile, ""));
         }
     }
 }
