@@ -11,7 +11,7 @@ namespace UnifiedSupportTool.Tests
         {
             AppData.Install();
             var list = new ConfigManager().HandsetList;
-            Assert.Equal(new[] { "8242DECT", "G566" }, list.ConvertAll(h => h.Name));
+            Assert.Equal(new[] { "8242DECT", "G566", "8262DECT" }, list.ConvertAll(h => h.Name));
             Assert.Equal("00C2", list[1].UsbConfig.Pid);
             Assert.Equal(FL7Class.TargetType.SC14452_EXT_SPI_FLASH_BMC, list[1].UartConfig.TargetType);
             Assert.Equal(new[] { "8242" }, list[0].ReleaseLabelKeywords);

@@ -61,5 +61,67 @@ namespace UnifiedSupportTool.Tests
                 Assert.Contains("version=5590", File.ReadAllLines(handset));
             }
         }
+
+        [Fact]
+        public void ACrcMismatchEndsFailedAndNothingIsFlashed()
+        {
+            AppData.Install();
+            string folder = Ui.NewHandsetFolder();
+            string handset = Ui.AddHandset(folder, "hs1", "ab12");
+            File.AppendAllText(handset, "faultyflash=1\n");
+            string bin = WriteBin(folder, Image(1024));
+            using (var form = new MainForm("", ""))
+            {
+                form.Show();
+                Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
+                PanelDevice panel = Panels(form).Values.Single();
+                Ui.Field<SelectDownloadMenu>(form, "usbSelectDownloadMenu1").ReadFile(bin);
+                Assert.True(Ui.WaitFor(() => panel.DeviceInfoDataTextBox.Text.Contains("0x5581")));
+                Ui.Field<Button>(panel, "buttonForcedStart").PerformClick();
+                Assert.True(Ui.WaitFor(() => panel.PanelStatusFinal1.Result == "Failed", 30000));
+                Assert.False(File.Exists(Path.ChangeExtension(handset, "flash")));
+            }
+        }
+
+        [Fact]
+        public void AnUpdateTheBlockingRulesRefuseShowsWhy()
+        {
+            AppData.Install();
+            string folder = Ui.NewHandsetFolder();
+            string handset = Ui.AddHandset(folder, "hs1", "ab12", product: "8262DECT", pid: "00C3");
+            string bin = WriteBin(folder, Image(1024), label: "8262 V55.90");
+            using (var form = new MainForm("", "8262DECT"))
+            {
+                form.Show();
+                Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
+                PanelDevice panel = Panels(form).Values.Single();
+                Ui.Field<SelectDownloadMenu>(form, "usbSelectDownloadMenu1").ReadFile(bin);
+                Assert.True(Ui.WaitFor(() => panel.DeviceInfoDataTextBox.Text.Contains("8262DECT")));
+                var messages = Ui.Answering(() => Ui.Field<Button>(panel, "buttonForcedStart").PerformClick());
+                Assert.Equal(new[] { "FWU service dll for the project is missing. Please consult Help file." }, messages);
+                Assert.Equal("No FWU DLL", panel.PanelStatusFinal1.Result);
+                Assert.Equal(HandsetStateType.HANDSET_WAITING, panel.State);
+                Assert.False(File.Exists(Path.ChangeExtension(handset, "flash")));
+            }
+        }
+
+        [Fact]
+        public void ACorruptBinIsRefusedAndNothingIsKept()
+        {
+            AppData.Install();
+            string folder = Ui.NewHandsetFolder();
+            var menu = new SelectDownloadMenu(SelectDownloadMenu.FileType.BIN_FILE);
+            string bad = WriteBin(folder, Image(512), crc: 0x1234);
+            bool read = true;
+            Assert.Equal(new[] { "Corrupt firmware file: fw.bin" }, Ui.Answering(() => read = menu.ReadFile(bad)));
+            Assert.False(read);
+            Assert.Null(menu.FwFileBuffer);
+            File.WriteAllBytes(bad, new byte[] { 1, 2, 3 });
+            Assert.Equal(new[] { "Corrupt firmware file: fw.bin" }, Ui.Answering(() => read = menu.ReadFile(bad)));
+            Assert.True(menu.ReadFile(WriteBin(folder, Image(512), label: "other label")));
+            Assert.False(menu.Settings.releaseLabelValid);
+            Assert.Equal(Image(512), menu.FwFileBuffer);
+            Assert.Equal("0x5590", menu.Settings.selectedFileFwVersion);
+        }
     }
 }

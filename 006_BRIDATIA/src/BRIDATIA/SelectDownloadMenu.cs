@@ -105,8 +105,8 @@ namespace BRIDATIA
                 settings.isNightlyBuild = (data[6] & 1) != 0;
                 settings.rebootsOnCompletion = (data[6] & 2) != 0;
                 string label = Encoding.ASCII.GetString(data, BIN_HEADER_SIZE, data[7]);
-                Handset model = new ConfigManager().HandsetList.Find(h => h.Name == Properties.Settings.Default.SettingSelectedModel);
-                settings.releaseLabelValid = model == null || model.ReleaseLabelKeywords.Any(k => label.Contains(k));
+                Handset model = MainForm.Config.HandsetList[MainForm.SelectedHandsetIndex];
+                settings.releaseLabelValid = model.ReleaseLabelKeywords.Any(k => label.Contains(k));
                 settings.memoryStream = new MemoryStream(buffer);
             }
             Settings = settings;
