@@ -14,12 +14,12 @@ namespace UnifiedSupportTool.Tests
             return Enumerable.Range(0, length).Select(i => (byte)(i * 7 + 3)).ToArray();
         }
 
-        private static ConfigureHs Open(string folder, out string nvsFile, string version = "5581", string branch = "0005")
+        private static ConfigureHs Open(string folder, out string nvsFile)
         {
             AppData.Install();
             nvsFile = Path.Combine(folder, "hs1.nvs");
             File.WriteAllBytes(nvsFile, Image(1024));
-            Ui.AddHandset(folder, "hs1", "ab12", version: version, branch: branch);
+            Ui.AddHandset(folder, "hs1", "ab12");
             var form = new ConfigureHs();
             form.Show();
             return form;
@@ -91,20 +91,33 @@ namespace UnifiedSupportTool.Tests
             }
         }
 
-        [Fact]
-        public void AnOldHandsetVersionKeepsTheButtonsOff()
+        private static byte[] InfoCfm(ushort version, ushort branch)
         {
-            string folder = Ui.NewHandsetFolder(), nvs;
-            ConfigureHs form = null;
-            var messages = Ui.Answering(() =>
+            var mail = new System.Collections.Generic.List<byte> { 0x3A, 0x92, 0, 0, 1, 0, 0, 0, 0, 9, 0, 2, 0, 2, 0, 2, 0, 2, 0 };
+            mail.AddRange(System.Text.Encoding.ASCII.GetBytes("8242DECT\0X\0"));
+            mail.AddRange(new byte[] { 0x20, 0x24 });
+            mail.AddRange(BitConverter.GetBytes(version));
+            mail.AddRange(BitConverter.GetBytes(branch));
+            return mail.ToArray();
+        }
+
+        [Fact]
+        public void OnlyAHandsetVersionTooOldForAutoConfigurationKeepsTheButtonsOff()
+        {
+            AppData.Install();
+            Ui.NewHandsetFolder();
+            using (var form = new ConfigureHs())
             {
-                form = Open(folder, out nvs, version: "5570", branch: "0004");
-                Assert.True(Ui.WaitFor(() => Ui.Field<Label>(form, "AutoHSInfoLabel").Text.Contains("0x5570")));
-            });
-            Assert.Contains("Handset version does not support auto configuration.", messages);
-            Assert.False(Ui.Field<Button>(form, "SaveFileButton").Enabled);
-            Assert.False(Ui.Field<Button>(form, "autoConfigButton").Enabled);
-            form.Dispose();
+                form.Show();
+                Assert.Empty(Ui.Answering(() => form.HandleAutoConfigInfoCfm(InfoCfm(0x5570, 5))));
+                Assert.True(Ui.Field<Button>(form, "SaveFileButton").Enabled);
+                var messages = Ui.Answering(() => form.HandleAutoConfigInfoCfm(InfoCfm(0x5580, 4)));
+                Assert.Equal(new[] { "Handset version does not support auto configuration." }, messages);
+                Assert.False(Ui.Field<Button>(form, "SaveFileButton").Enabled);
+                Assert.False(Ui.Field<Button>(form, "autoConfigButton").Enabled);
+                Assert.Empty(Ui.Answering(() => form.HandleAutoConfigInfoCfm(InfoCfm(0x5581, 0))));
+                Assert.True(Ui.Field<Button>(form, "SaveAllFileButton").Enabled);
+            }
         }
     }
 }

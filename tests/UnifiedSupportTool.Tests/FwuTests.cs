@@ -32,6 +32,17 @@ namespace UnifiedSupportTool.Tests
             return path;
         }
 
+        /// <summary>
+        /// Ends the screen's USB side as a model switch does (handles closed, panel workers
+        /// stopped), so no worker of a finished test touches its disposed panels.
+        /// </summary>
+        public static void Release(MainForm form)
+        {
+            Ui.Call(form, "RemoveUsbManager");
+            Ui.WaitFor(() => false, 300);
+            form.Dispose();
+        }
+
         public static Dictionary<string, PanelDevice> Panels(MainForm form)
         {
             return Ui.Field<Dictionary<string, PanelDevice>>(form, "ListOfConnectedDevices");
@@ -45,7 +56,8 @@ namespace UnifiedSupportTool.Tests
             string handset = Ui.AddHandset(folder, "hs1", "ab12", version: "5581");
             byte[] image = Image(4096);
             string bin = WriteBin(folder, image);
-            using (var form = new MainForm("", ""))
+            var form = new MainForm("", "");
+            try
             {
                 form.Show();
                 Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
@@ -59,6 +71,12 @@ namespace UnifiedSupportTool.Tests
                 Assert.True(Ui.WaitFor(() => panel.PanelStatusFinal1.Result == "Completed"));
                 Assert.Equal(image, File.ReadAllBytes(Path.ChangeExtension(handset, "flash")));
                 Assert.Contains("version=5590", File.ReadAllLines(handset));
+                Ui.Field<ToolStripMenuItem>(form, "cleanUpUIToolStripMenuItem").PerformClick();
+                Assert.Empty(Panels(form));
+            }
+            finally
+            {
+                Release(form);
             }
         }
 
@@ -70,7 +88,8 @@ namespace UnifiedSupportTool.Tests
             string handset = Ui.AddHandset(folder, "hs1", "ab12");
             File.AppendAllText(handset, "faultyflash=1\n");
             string bin = WriteBin(folder, Image(1024));
-            using (var form = new MainForm("", ""))
+            var form = new MainForm("", "");
+            try
             {
                 form.Show();
                 Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
@@ -81,6 +100,10 @@ namespace UnifiedSupportTool.Tests
                 Assert.True(Ui.WaitFor(() => panel.PanelStatusFinal1.Result == "Failed", 30000));
                 Assert.False(File.Exists(Path.ChangeExtension(handset, "flash")));
             }
+            finally
+            {
+                Release(form);
+            }
         }
 
         [Fact]
@@ -90,7 +113,8 @@ namespace UnifiedSupportTool.Tests
             string folder = Ui.NewHandsetFolder();
             string handset = Ui.AddHandset(folder, "hs1", "ab12", product: "8262DECT", pid: "00C3");
             string bin = WriteBin(folder, Image(1024), label: "8262 V55.90");
-            using (var form = new MainForm("", "8262DECT"))
+            var form = new MainForm("", "8262DECT");
+            try
             {
                 form.Show();
                 Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
@@ -102,6 +126,10 @@ namespace UnifiedSupportTool.Tests
                 Assert.Equal("No FWU DLL", panel.PanelStatusFinal1.Result);
                 Assert.Equal(HandsetStateType.HANDSET_WAITING, panel.State);
                 Assert.False(File.Exists(Path.ChangeExtension(handset, "flash")));
+            }
+            finally
+            {
+                Release(form);
             }
         }
 

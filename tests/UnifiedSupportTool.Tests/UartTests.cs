@@ -97,6 +97,7 @@ namespace UnifiedSupportTool.Tests
             manager.ScanComPorts();
             Assert.Equal(new[] { "COM5" }, removed);
             Assert.Equal(2, added.Count);
+            Environment.SetEnvironmentVariable("UST_DONGLES", null);
         }
     }
 }

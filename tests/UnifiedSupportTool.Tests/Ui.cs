@@ -42,7 +42,7 @@ namespace UnifiedSupportTool.Tests
 
         /// <summary>
         /// Runs the action while answering the modal windows it opens: a file dialog gets the file
-        /// name and its Open/Save button; a message box is closed. Returns the message boxes' texts.
+        /// name and its Open/Save button; a message box is answered Yes, or closed. Returns the message boxes' texts.
         /// </summary>
         public static System.Collections.Generic.List<string> Answering(Action action, string fileName = null)
         {
@@ -55,7 +55,8 @@ namespace UnifiedSupportTool.Tests
                     if (form.GetType().Name == "MessageBoxForm")
                     {
                         messages.Add(Field<string>(form, "msgbox_text"));
-                        form.BeginInvoke(new Action(form.Close));
+                        Button yes = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                        form.BeginInvoke(new Action(() => { if (yes != null) yes.PerformClick(); else form.Close(); }));
                         return;
                     }
                     var all = new System.Collections.Generic.List<Control>();

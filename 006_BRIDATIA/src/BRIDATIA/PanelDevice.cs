@@ -28,6 +28,7 @@ namespace BRIDATIA
         private bool updatedRequired = false;
 
         private System.Timers.Timer timerWorkerStart;
+        private System.Threading.SynchronizationContext uiContext;
         private bool autoUpgrade = false;
 
 
@@ -467,7 +468,10 @@ namespace BRIDATIA
 
             if (worker.IsBusy != true)
             {
+                // The worker reports progress to the UI thread, whose context it takes here.
+                System.Threading.SynchronizationContext.SetSynchronizationContext(uiContext);
                 worker.RunWorkerAsync(); // Start the asynchronous operation.
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             }
         }
 
@@ -476,6 +480,7 @@ namespace BRIDATIA
         /// </summary>
         public void StartUiBackgroundWorker()
         {
+            uiContext = System.Threading.SynchronizationContext.Current;
             timerWorkerStart = new System.Timers.Timer(100);
             timerWorkerStart.Elapsed += new System.Timers.ElapsedEventHandler(this.StartUiBackgroundWorker_Internal);
             timerWorkerStart.Start();

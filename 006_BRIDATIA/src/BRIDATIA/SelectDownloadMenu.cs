@@ -38,7 +38,7 @@ namespace BRIDATIA
             Settings = new FwuControlSettings();
             Controls.AddRange(new Control[] { deviceNameLabel, fileTextBox, browseButton, clearButton });
             browseButton.Click += (s, e) => Browse();
-            clearButton.Click += (s, e) => ClearFileSelection();
+            clearButton.Click += (s, e) => ClearByUser();
         }
 
         public string DeviceName
@@ -71,6 +71,12 @@ namespace BRIDATIA
             Settings = new FwuControlSettings();
             FwFileBuffer = null;
             fileTextBox.Text = "";
+        }
+
+        /// <summary>The clear button: forgets the file and tells the screen (clearBinFileEvent).</summary>
+        private void ClearByUser()
+        {
+            ClearFileSelection();
             if (clearBinFileEvent != null)
                 clearBinFileEvent(this, EventArgs.Empty);
         }
