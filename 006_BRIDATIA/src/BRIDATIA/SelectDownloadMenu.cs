@@ -25,8 +25,8 @@ namespace BRIDATIA
         private readonly FileType fileType;
         private readonly Label deviceNameLabel = new Label { Left = 0, Top = 0, Width = 260, Height = 18 };
         private readonly TextBox fileTextBox = new TextBox { Left = 0, Top = 20, Width = 196, ReadOnly = true, TabStop = false };
-        private readonly Button browseButton = new Button { Left = 200, Top = 19, Width = 28, Height = 23, Text = "..." };
-        private readonly Button clearButton = new Button { Left = 230, Top = 19, Width = 28, Height = 23, Text = "X" };
+        private readonly Button browseButton = new Button { Left = 200, Top = 19, Width = 28, Height = 23, Text = "...", Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F), ForeColor = System.Drawing.SystemColors.ControlText };
+        private readonly Button clearButton = new Button { Left = 230, Top = 19, Width = 28, Height = 23, Text = "X", Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F), ForeColor = System.Drawing.SystemColors.ControlText };
 
         public event EventHandler newBinFileEvent;
         public event EventHandler clearBinFileEvent;
