@@ -93,15 +93,14 @@ namespace BRIDATIA
             byte[] buffer = data;
             if (fileType == FileType.BIN_FILE)
             {
-                if (data.Length < BIN_HEADER_SIZE || data.Length < BIN_HEADER_SIZE + data[7])
+                bool whole = data.Length >= BIN_HEADER_SIZE && data.Length >= BIN_HEADER_SIZE + data[7];
+                if (whole)
                 {
-                    MessageBox.Show("Corrupt firmware file: " + settings.SelectedFile.Name);
-                    return false;
+                    settings.iBinDataLocationStart = (uint)(BIN_HEADER_SIZE + data[7]);
+                    buffer = data.Skip((int)settings.iBinDataLocationStart).ToArray();
+                    settings.iFwuCrc16 = BitConverter.ToUInt16(data, 4);
                 }
-                settings.iBinDataLocationStart = (uint)(BIN_HEADER_SIZE + data[7]);
-                buffer = data.Skip((int)settings.iBinDataLocationStart).ToArray();
-                settings.iFwuCrc16 = BitConverter.ToUInt16(data, 4);
-                if (FwuCommunication.Crc16(buffer) != settings.iFwuCrc16)
+                if (!whole || FwuCommunication.Crc16(buffer) != settings.iFwuCrc16)
                 {
                     MessageBox.Show("Corrupt firmware file: " + settings.SelectedFile.Name);
                     return false;
