@@ -387,7 +387,7 @@ namespace DebugReport
         {
             Boolean succeeded = false;
 
-            // Only RsOk starts the transfer. Any other status sends no data request, so nothing
+            // Only RSS_SUCCESS starts the transfer. Any other status sends no data request, so nothing
             // more arrives for this report.
             if (mail.Status == RsStatusType.RSS_SUCCESS)
             {

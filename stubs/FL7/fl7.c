@@ -166,5 +166,3 @@ int ProgramEntryPoint(const ProgramOptions *o)
     free(image);
     return error;
 }
-
-int ReadFlashLoaderCapability(void *capability) { (void)capability; return NO_ERROR; }

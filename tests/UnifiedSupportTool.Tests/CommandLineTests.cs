@@ -39,8 +39,7 @@ namespace UnifiedSupportTool.Tests
             AppData.Install();
             string folder = Ui.NewHandsetFolder();
             string handset = Ui.AddHandset(folder, "hs1", "ab12");
-            File.AppendAllText(handset, "faultyflash=1\n");
-            Assert.Equal(254, RunUpdate(FwuTests.WriteBin(folder, FwuTests.Image(2048))));
+            Assert.Equal(254, RunUpdate(FwuTests.WriteBin(folder, FwuTests.Image(2048), crc: 0x1234)));
             Assert.False(File.Exists(Path.ChangeExtension(handset, "flash")));
         }
     }

@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
-using System.Text;
 using BRIDATIA;
 using Xunit;
 
 namespace UnifiedSupportTool.Tests
 {
-    /// <summary>The rules the FWU screen rests on: CRC, version decoding, blocking, slot numbers.</summary>
+    /// <summary>The rules the FWU screen rests on: version decoding, blocking, slot numbers.</summary>
     public class FwuRuleTests
     {
         private static object New(string type, params object[] args)
@@ -17,12 +16,6 @@ namespace UnifiedSupportTool.Tests
         private static FWUB_VersionIdType NecVersion(string version, string branch, bool nightly, string linkDate)
         {
             return (FWUB_VersionIdType)Ui.Call(New("FWUBlocking_GetVersIdFromVersStrNEC", version, branch, "G566", nightly, linkDate), "GetVersion");
-        }
-
-        [Fact]
-        public void Crc16IsTheCcittChecksum()
-        {
-            Assert.Equal(0x29B1, FwuCommunication.Crc16(Encoding.ASCII.GetBytes("123456789")));
         }
 
         [Fact]

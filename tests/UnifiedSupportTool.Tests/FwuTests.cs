@@ -23,7 +23,7 @@ namespace UnifiedSupportTool.Tests
             var bytes = new List<byte>();
             bytes.AddRange(BitConverter.GetBytes(version));
             bytes.AddRange(BitConverter.GetBytes((ushort)0x0005));
-            bytes.AddRange(BitConverter.GetBytes(crc ?? FwuCommunication.Crc16(image)));
+            bytes.AddRange(BitConverter.GetBytes(crc ?? WFF_GenericHID_Communication_Library.SimulatedHandset.Crc16(image)));
             bytes.Add(0);
             bytes.Add((byte)label.Length);
             bytes.AddRange(Encoding.ASCII.GetBytes(label));
@@ -41,6 +41,11 @@ namespace UnifiedSupportTool.Tests
             Ui.Call(form, "RemoveUsbManager");
             Ui.WaitFor(() => false, 300);
             form.Dispose();
+        }
+
+        public static string Result(Control statusFinal)
+        {
+            return Ui.Field<Label>(statusFinal, "resultLabel").Text;
         }
 
         public static Dictionary<string, PanelDevice> Panels(MainForm form)
@@ -68,7 +73,7 @@ namespace UnifiedSupportTool.Tests
                 Assert.Equal("0x5590", panel.FwuComm.LocalSettings.selectedFileFwVersion);
                 Ui.Field<Button>(panel, "buttonForcedStart").PerformClick();
                 Assert.True(Ui.WaitFor(() => panel.State == HandsetStateType.HANDSET_UPDATE_COMPLETED, 30000));
-                Assert.True(Ui.WaitFor(() => panel.PanelStatusFinal1.Result == "Completed"));
+                Assert.True(Ui.WaitFor(() => Result(panel.PanelStatusFinal1) == "Completed"));
                 Assert.Equal(image, File.ReadAllBytes(Path.ChangeExtension(handset, "flash")));
                 Assert.Contains("version=5590", File.ReadAllLines(handset));
                 Ui.Field<ToolStripMenuItem>(form, "cleanUpUIToolStripMenuItem").PerformClick();
@@ -86,8 +91,7 @@ namespace UnifiedSupportTool.Tests
             AppData.Install();
             string folder = Ui.NewHandsetFolder();
             string handset = Ui.AddHandset(folder, "hs1", "ab12");
-            File.AppendAllText(handset, "faultyflash=1\n");
-            string bin = WriteBin(folder, Image(1024));
+            string bin = WriteBin(folder, Image(1024), crc: 0x1234);
             var form = new MainForm("", "");
             try
             {
@@ -97,7 +101,7 @@ namespace UnifiedSupportTool.Tests
                 Ui.Field<SelectDownloadMenu>(form, "usbSelectDownloadMenu1").ReadFile(bin);
                 Assert.True(Ui.WaitFor(() => panel.DeviceInfoDataTextBox.Text.Contains("0x5581")));
                 Ui.Field<Button>(panel, "buttonForcedStart").PerformClick();
-                Assert.True(Ui.WaitFor(() => panel.PanelStatusFinal1.Result == "Failed", 30000));
+                Assert.True(Ui.WaitFor(() => Result(panel.PanelStatusFinal1) == "Failed", 30000));
                 Assert.False(File.Exists(Path.ChangeExtension(handset, "flash")));
             }
             finally
@@ -119,11 +123,16 @@ namespace UnifiedSupportTool.Tests
                 form.Show();
                 Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
                 PanelDevice panel = Panels(form).Values.Single();
-                Ui.Field<SelectDownloadMenu>(form, "usbSelectDownloadMenu1").ReadFile(bin);
+                var autoStart = Ui.Field<ToolStripMenuItem>(form, "automaticallyStartUpgradeToolStripMenuItem");
+                autoStart.Checked = true;
                 Assert.True(Ui.WaitFor(() => panel.DeviceInfoDataTextBox.Text.Contains("8262DECT")));
+                Ui.Field<SelectDownloadMenu>(form, "usbSelectDownloadMenu1").ReadFile(bin);
+                Assert.True(Ui.WaitFor(() => panel.PanelStatusFinal1.Visible && Result(panel.PanelStatusFinal1) == "No FWU DLL"));
+                Assert.False(panel.PanelStatusFinal1.InvokeRequired); // its window is the UI thread's, so a Start can reach it
+                autoStart.Checked = false;
                 var messages = Ui.Answering(() => Ui.Field<Button>(panel, "buttonForcedStart").PerformClick());
                 Assert.Equal(new[] { "FWU service dll for the project is missing. Please consult Help file." }, messages);
-                Assert.Equal("No FWU DLL", panel.PanelStatusFinal1.Result);
+                Assert.Equal("No FWU DLL", Result(panel.PanelStatusFinal1));
                 Assert.Equal(HandsetStateType.HANDSET_WAITING, panel.State);
                 Assert.False(File.Exists(Path.ChangeExtension(handset, "flash")));
             }
@@ -139,13 +148,12 @@ namespace UnifiedSupportTool.Tests
             AppData.Install();
             string folder = Ui.NewHandsetFolder();
             var menu = new SelectDownloadMenu(SelectDownloadMenu.FileType.BIN_FILE);
-            string bad = WriteBin(folder, Image(512), crc: 0x1234);
+            string bad = Path.Combine(folder, "fw.bin");
+            File.WriteAllBytes(bad, new byte[] { 1, 2, 3 });
             bool read = true;
             Assert.Equal(new[] { "Corrupt firmware file: fw.bin" }, Ui.Answering(() => read = menu.ReadFile(bad)));
             Assert.False(read);
             Assert.Null(menu.FwFileBuffer);
-            File.WriteAllBytes(bad, new byte[] { 1, 2, 3 });
-            Assert.Equal(new[] { "Corrupt firmware file: fw.bin" }, Ui.Answering(() => read = menu.ReadFile(bad)));
             Assert.True(menu.ReadFile(WriteBin(folder, Image(512), label: "other label")));
             Assert.False(menu.Settings.releaseLabelValid);
             Assert.Equal(Image(512), menu.FwFileBuffer);

@@ -58,7 +58,7 @@ namespace UnifiedSupportTool.Tests
                 Ui.Field<FL7Class>(slot, "fl7").FL7Program(hex);
                 Assert.Equal(FL7Slot.HandsetStateType.HANDSET_UPDATE_COMPLETED, slot.State);
                 Assert.Equal("Update completed", Ui.Field<TextBox>(slot, "slotProgressInfoTextBox").Text);
-                Assert.Equal("Completed", Ui.Field<SlotStatusFinal>(slot, "slotStatusFinal").Result);
+                Assert.Equal("Completed", FwuTests.Result(Ui.Field<SlotStatusFinal>(slot, "slotStatusFinal")));
                 Assert.Equal(data, File.ReadAllBytes(Path.Combine(images, "COM7.img")));
             }
         }

@@ -144,19 +144,6 @@ namespace BRIDATIA
         public System.Timers.Timer TimerFwuPostLoader { get; private set; }
         public int MirrorCopyTickCounter { get; set; }
 
-        /// <summary>CRC-16/CCITT (polynomial 0x1021, start 0xFFFF) of a firmware image.</summary>
-        public static ushort Crc16(byte[] data)
-        {
-            ushort crc = 0xFFFF;
-            foreach (byte b in data)
-            {
-                crc ^= (ushort)(b << 8);
-                for (int i = 0; i < 8; i++)
-                    crc = (ushort)((crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1);
-            }
-            return crc;
-        }
-
         private bool SendMail(object mail, TaskIdentifier task)
         {
             byte[] frame = AlvovikEap.EncodeFrame(AlvovikEap.RawSerialize(mail, mail.GetType()), (byte)task, PROG_ID);

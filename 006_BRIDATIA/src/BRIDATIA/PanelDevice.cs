@@ -372,10 +372,10 @@ namespace BRIDATIA
         {
             string msg = GetBRIDATIANotSupportedMsg();
             
-            // The final status panel shows the error only when the IOP feature is on. The progress
+            // The final status panel shows the error only when the FWU blocking feature is on. The progress
             // text is always set.
             if (Common.FeatureCfg.FeatCfg_IsAllowed(Common.FeatureCfg.Features.FEATURE_FWU_BLOCKING))
-                PanelStatusFinal1.Invoke(new Action(() => PanelStatusFinal1.SetToFWUFileError(msg)));
+                this.Invoke(new Action(() => PanelStatusFinal1.SetToFWUFileError(msg)));
 
             TextBoxProgressInfoText = msg;
         }

@@ -50,8 +50,6 @@ namespace BRIDATIA
             Controls.Add(resultLabel);
         }
 
-        public string Result { get { return resultLabel.Text; } }
-
         private void SetResult(string text, Color color)
         {
             resultLabel.Text = text;

@@ -82,8 +82,8 @@ namespace BRIDATIA
         }
 
         /// <summary>
-        /// Reads the file and raises newBinFileEvent or newHexFileEvent. A .bin that is too short or
-        /// whose image does not match its CRC16 is refused with a message and nothing is kept.
+        /// Reads the file and raises newBinFileEvent or newHexFileEvent. A .bin too short to hold its
+        /// header and release label is refused with a message and nothing is kept.
         /// </summary>
         public bool ReadFile(string fileName)
         {
@@ -93,18 +93,14 @@ namespace BRIDATIA
             byte[] buffer = data;
             if (fileType == FileType.BIN_FILE)
             {
-                bool whole = data.Length >= BIN_HEADER_SIZE && data.Length >= BIN_HEADER_SIZE + data[7];
-                if (whole)
-                {
-                    settings.iBinDataLocationStart = (uint)(BIN_HEADER_SIZE + data[7]);
-                    buffer = data.Skip((int)settings.iBinDataLocationStart).ToArray();
-                    settings.iFwuCrc16 = BitConverter.ToUInt16(data, 4);
-                }
-                if (!whole || FwuCommunication.Crc16(buffer) != settings.iFwuCrc16)
+                if (data.Length < BIN_HEADER_SIZE || data.Length < BIN_HEADER_SIZE + data[7])
                 {
                     MessageBox.Show("Corrupt firmware file: " + settings.SelectedFile.Name);
                     return false;
                 }
+                settings.iBinDataLocationStart = (uint)(BIN_HEADER_SIZE + data[7]);
+                buffer = data.Skip((int)settings.iBinDataLocationStart).ToArray();
+                settings.iFwuCrc16 = BitConverter.ToUInt16(data, 4);
                 settings.selectedFileFwVersion = "0x" + BitConverter.ToUInt16(data, 0).ToString("X4");
                 settings.selectedFileFwBranch = "0x" + BitConverter.ToUInt16(data, 2).ToString("X4");
                 settings.isNightlyBuild = (data[6] & 1) != 0;
