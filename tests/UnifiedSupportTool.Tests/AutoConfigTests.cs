@@ -9,16 +9,11 @@ namespace UnifiedSupportTool.Tests
 {
     public class AutoConfigTests
     {
-        private static byte[] Image(int length)
-        {
-            return Enumerable.Range(0, length).Select(i => (byte)(i * 7 + 3)).ToArray();
-        }
-
         private static ConfigureHs Open(string folder, out string nvsFile)
         {
             AppData.Install();
             nvsFile = Path.Combine(folder, "hs1.nvs");
-            File.WriteAllBytes(nvsFile, Image(1024));
+            File.WriteAllBytes(nvsFile, FwuTests.Image(1024));
             Ui.AddHandset(folder, "hs1", "ab12");
             var form = new ConfigureHs();
             form.Show();
@@ -44,7 +39,7 @@ namespace UnifiedSupportTool.Tests
                 byte[] file = File.ReadAllBytes(saved);
                 Assert.Equal(27, file[0]);
                 Assert.Equal("8242DECT_PP_V0x5581_B0x0005", System.Text.Encoding.ASCII.GetString(file, 1, 27));
-                Assert.Equal(Image(256), file.Skip(28));
+                Assert.Equal(FwuTests.Image(256), file.Skip(28));
 
                 byte[] changed = file.Select((b, i) => i < 28 ? b : (byte)~b).ToArray();
                 File.WriteAllBytes(saved, changed);
@@ -53,7 +48,7 @@ namespace UnifiedSupportTool.Tests
                 Assert.True(Ui.WaitFor(() => Ui.Field<AutoConfig.ConfigureHsWriteFinal>(form, "configureHsWriteFinal1").Visible));
                 byte[] after = File.ReadAllBytes(nvs);
                 Assert.Equal(changed.Skip(28), after.Take(256));
-                Assert.Equal(Image(1024).Skip(256), after.Skip(256));
+                Assert.Equal(FwuTests.Image(1024).Skip(256), after.Skip(256));
             }
         }
 
@@ -67,7 +62,7 @@ namespace UnifiedSupportTool.Tests
                 string dump = Path.Combine(folder, "dump.bin");
                 Click(form, "SaveAllFileButton", dump);
                 Assert.True(Ui.WaitFor(() => Ui.Field<AutoConfig.ConfigureHsFinal>(form, "ConfigureHsFinal1").Visible));
-                Assert.Equal(Image(1024), File.ReadAllBytes(dump));
+                Assert.Equal(FwuTests.Image(1024), File.ReadAllBytes(dump));
             }
         }
 
@@ -83,11 +78,11 @@ namespace UnifiedSupportTool.Tests
                 using (var writer = new BinaryWriter(File.Create(foreign)))
                 {
                     writer.Write("8242DECT_PP_V0x5570_B0x0005");
-                    writer.Write(Image(256));
+                    writer.Write(FwuTests.Image(256));
                 }
                 Ui.Field<uploadToHs>(form, "uploadToHs1").ReadFile(foreign);
                 Assert.Equal(new[] { "Configuration file mismatch" }, Ui.Answering(() => Ui.Field<Button>(form, "autoConfigButton").PerformClick()));
-                Assert.Equal(Image(1024), File.ReadAllBytes(nvs));
+                Assert.Equal(FwuTests.Image(1024), File.ReadAllBytes(nvs));
             }
         }
 
