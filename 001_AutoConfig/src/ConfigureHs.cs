@@ -151,6 +151,7 @@ namespace AutoConfig
         private uint numberOfReceivedBytes;
         private string autoConfigurationFile;
         private uint bytesToSendOffset;
+        private ushort bytesSentUnconfirmed;
         private CallbackState callbackFromStartState;
         private string modelAndVersionString;
         #endregion
@@ -292,6 +293,7 @@ namespace AutoConfig
                     return;
                 }
 
+                mail = null;
                 if (this.USBConnected)
                 {
                     // ReceiveMailData also writes USBConnected, so a failed receive stops the loop
@@ -526,12 +528,13 @@ namespace AutoConfig
         }
 
         /// <summary>
-        /// bytesToSendOffset has already moved past a chunk that SendMail accepted, so this resend
-        /// sends the chunk after it.
+        /// bytesToSendOffset has already moved past a chunk that SendMail accepted, so it steps back
+        /// over that chunk and the resend sends the same chunk again.
         /// </summary>
         private void timerWriteCfmTimeoutCallback(Object sender, EventArgs e)
         {
             Debug.WriteLine("Debug Report - Timeout, no write confirm received");
+            this.bytesToSendOffset -= this.bytesSentUnconfirmed;
             this.SendWriteReq();
         }
 
@@ -638,6 +641,7 @@ namespace AutoConfig
                 // send is sent again from the same offset.
                 this.bytesToSendOffset += writeReq.thisLength;
             }
+            this.bytesSentUnconfirmed = retVal ? writeReq.thisLength : (ushort)0;
             Debug.WriteLine("retVal" + retVal);
             return retVal;
         }
@@ -1060,6 +1064,8 @@ namespace AutoConfig
             else if (saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
                 this.autoConfigurationFile = saveFileDialog1.FileName;
+                // The chunks are appended, so an overwritten file is emptied first.
+                File.WriteAllBytes(this.autoConfigurationFile, new byte[0]);
                 this.SendStartReq();
             }
         }

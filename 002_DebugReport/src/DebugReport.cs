@@ -156,6 +156,7 @@ namespace DebugReport
                     break;
                 }
 
+                receivedMessage = null;
                 if (USBConnected)
                 {
                     // Wait for data from handset
@@ -230,7 +231,9 @@ namespace DebugReport
             }
             else if (e.Error != null)
             {
-
+                // The receive loop has ended, so the handset is no longer shown as usable.
+                EnableGetDebugReportButton(false);
+                UpdateStatusLabel("Handset communication error: " + e.Error.Message);
             }
             else
             {

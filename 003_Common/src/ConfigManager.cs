@@ -23,8 +23,8 @@ namespace Common
             // Resolves to the roaming application data folder of the current user, so each Windows
             // user has a separate HandsetConfig.xml.
             configFile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + "\\UnifiedSupportTool\\HandsetConfig.xml";
-            // If the file is missing, ReadConfigurations exits the process and never returns.
-            // Otherwise this may still be null when the XML does not match List<Handset>.
+            // If the file or its folder is missing, ReadConfigurations exits the process and never
+            // returns. Otherwise this may still be null when the XML does not match List<Handset>.
             handsetList = ReadConfigurations();
         }
 
@@ -35,8 +35,8 @@ namespace Common
         }
 
         /// <summary>
-        /// Returns null if the root element is not a serialized List&lt;Handset&gt;. Only
-        /// FileNotFoundException is caught; other IO or XML errors propagate to the caller.
+        /// Returns null if the root element is not a serialized List&lt;Handset&gt;. Only a missing
+        /// file or folder is caught; other IO or XML errors propagate to the caller.
         /// </summary>
         private List<Handset> ReadConfigurations()
         {
@@ -58,7 +58,7 @@ namespace Common
                     handsetConfig = (List<Handset>)reader.Deserialize(xmlReader);
                 }
             }
-            catch (System.IO.FileNotFoundException e)
+            catch (System.IO.IOException e) when (e is System.IO.FileNotFoundException || e is System.IO.DirectoryNotFoundException)
             {
                 // Always true here, because the exception is raised by the FileStream constructor
                 // before any assignment.

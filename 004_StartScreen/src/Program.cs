@@ -1,5 +1,6 @@
 using Common;
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -25,8 +26,9 @@ namespace StartScreen
 
                 /* Checks for multiple instances of the application */
                 var openApp = System.Diagnostics.Process.GetProcessesByName(appName);
-                // The list includes this process, so it is never empty.
-                var packagePopApp = openApp[0];
+                // The list includes this process, so it is never empty; the copy to bring to the
+                // front is another one.
+                var packagePopApp = openApp.FirstOrDefault(other => other.Id != System.Diagnostics.Process.GetCurrentProcess().Id) ?? openApp[0];
 
                 // Matching is by process name only, so any running process with the same name
                 // counts as an open instance.

@@ -145,6 +145,7 @@ namespace UartFwuLib
                     State = HandsetStateType.HANDSET_TRANSFERING;
                     break;
                 case FL7Class.ProgressEventType.ERROR_CODE_PROGRESS_EVENT:
+                    noResponseTimer.Stop();
                     UpdateText(slotProgressInfoTextBox, "Error: " + Message.ProgressErrorCodeInd.ErrorCode.ToString());
                     SetToWaitingState();
                     break;
@@ -168,16 +169,15 @@ namespace UartFwuLib
                     State = HandsetStateType.HANDSET_ERASING;
                     break;
                 case FL7Class.ProgressEventType.TARGET_NOT_BOOT_MODE_PROGRESS_EVENT:
-                    UpdateProgressStatus(FL7Slot.HandsetStateType.HANDSET_WAITING);
-                    State = HandsetStateType.HANDSET_WAITING;
+                    UpdateText(slotProgressInfoTextBox, "Remove handset from charger");
+                    SetToWaitingState();
                     break;
                 case FL7Class.ProgressEventType.ERROR_CODE_PROGRESS_EVENT:
                     UpdateText(slotProgressInfoTextBox, "Error: " + Message.ProgressErrorCodeInd.ErrorCode.ToString());
                     SetToWaitingState();
                     break;                
                 case FL7Class.ProgressEventType.THREAD_END_EVENT:
-                    UpdateProgressStatus(FL7Slot.HandsetStateType.HANDSET_WAITING);
-                    State = HandsetStateType.HANDSET_WAITING;
+                    SetToWaitingState();
                     break;                
             }
         }
@@ -212,13 +212,13 @@ namespace UartFwuLib
                     State = HandsetStateType.HANDSET_APPLYING;
                     break;
                 case FL7Class.ProgressEventType.ERROR_CODE_PROGRESS_EVENT:
+                    eraseTimer.Stop();
                     UpdateText(slotProgressInfoTextBox, "Error: " + Message.ProgressErrorCodeInd.ErrorCode.ToString());
                     SetToWaitingState();
                     break;
                 case FL7Class.ProgressEventType.THREAD_END_EVENT:
                     eraseTimer.Stop();
-                    UpdateProgressStatus(FL7Slot.HandsetStateType.HANDSET_WAITING);
-                    State = HandsetStateType.HANDSET_WAITING;
+                    SetToWaitingState();
                     break;
             }
         }
@@ -283,6 +283,10 @@ namespace UartFwuLib
             {
                 case FL7Class.ProgressEventType.ERROR_CODE_PROGRESS_EVENT:
                     UpdateText(slotProgressInfoTextBox, "Error: " + Message.ProgressErrorCodeInd.ErrorCode.ToString());
+                    break;
+                // As in the completed state, the end of the library thread re-enables BootMode.
+                case FL7Class.ProgressEventType.THREAD_END_EVENT:
+                    EnableButton(bootModeButton, true);
                     break;
             }
         }
@@ -541,6 +545,11 @@ namespace UartFwuLib
             if (fileName != null)
             {
                 SetToBootMode();
+                // A port that could not be opened keeps its warning, and Start stays disabled.
+                if (!comPort.IsOpen)
+                {
+                    return;
+                }
                 EnableButton(bootModeButton, false);
                 EnableButton(slotStartButton, true);
                 UpdateProgressStatus(HandsetStateType.HANDSET_WAITING);
@@ -609,7 +618,8 @@ namespace UartFwuLib
                     // button later drives it low.
                     comPort.RtsEnable = true;       /* Set Power Reset signal to high */
                 }
-                catch (System.UnauthorizedAccessException)
+                // A port in use or one already gone (its dongle just unplugged) is not opened.
+                catch (Exception e) when (e is System.UnauthorizedAccessException || e is System.IO.IOException)
                 {
                     UpdateText(slotProgressInfoTextBox, "Please remove dongle and try again");
                 }

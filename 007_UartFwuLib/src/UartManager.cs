@@ -59,10 +59,14 @@ namespace FlashLoader
         public void ScanComPorts()
         {
             List<String> list;
-            // Find available Com ports
-            list = FindComPorts();
+            // The timer's scans and a direct call share the port list, so one scan runs at a time.
+            lock (comPortList)
+            {
+                // Find available Com ports
+                list = FindComPorts();
 
-            UpdateComPortList(list);
+                UpdateComPortList(list);
+            }
         }
 
         /// <summary>
@@ -77,8 +81,9 @@ namespace FlashLoader
 
             try
             {
-                ManagementObjectSearcher mos = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSSerial_PortName");
-                foreach (ManagementObject mag in mos.Get())
+                using (ManagementObjectSearcher mos = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSSerial_PortName"))
+                using (ManagementObjectCollection ports = mos.Get())
+                foreach (ManagementObject mag in ports)
                 {
                     port = mag["InstanceName"].ToString();
                     // The length check comes first so that Substring cannot throw on instance
@@ -88,15 +93,20 @@ namespace FlashLoader
                     {
                         temp_list.Add(mag["PortName"].ToString());                        
                     }                    
+                    mag.Dispose();
                 }
             }
             catch (ManagementException e)
             {
                 // An unsupported WMI class gives an empty list. Any other ManagementException
-                // keeps the ports found before the failure.
+                // keeps the ports of the last scan, so a failed query reports no change.
                 if (e.ErrorCode == ManagementStatus.NotSupported)
                 {
                     temp_list.Clear();
+                }
+                else
+                {
+                    temp_list = new List<string>(comPortList);
                 }
             }
 

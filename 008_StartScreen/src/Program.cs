@@ -58,16 +58,18 @@ namespace StartScreen
                         // continues without killing.
                         if (reply == MessageBoxResult.Yes)
                         {
-                            try
+                            // A Kill that throws shows its error, and the loop goes on to the later
+                            // instances; startup still continues.
+                            foreach (Process p in eaiProcesses)
                             {
-                                // The first Kill that throws ends the loop, so later instances are
-                                // left running; the error is shown and startup still continues.
-                                foreach (Process p in eaiProcesses)
+                                try
+                                {
                                     p.Kill();
-                            }
-                            catch (Exception e1)
-                            {
-                                MessageBox.Show(e1.Message);
+                                }
+                                catch (Exception e1)
+                                {
+                                    MessageBox.Show(e1.Message);
+                                }
                             }
                         }
                         else if (reply == MessageBoxResult.No)

@@ -24,7 +24,7 @@ namespace System.Management
         public ManagementStatus ErrorCode { get; private set; }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties;
 
@@ -37,9 +37,13 @@ namespace System.Management
         {
             get { return properties[propertyName]; }
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable<ManagementObject>
+    public class ManagementObjectCollection : IEnumerable<ManagementObject>, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -62,9 +66,13 @@ namespace System.Management
         {
             return GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string scope;
         private readonly string query;
@@ -88,6 +96,10 @@ namespace System.Management
                 .Where(pair => pair.Length == 2)
                 .Select(pair => new ManagementObject(new Dictionary<string, object> { { "InstanceName", pair[0].Trim() }, { "PortName", pair[1].Trim() } }))
                 .ToList());
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

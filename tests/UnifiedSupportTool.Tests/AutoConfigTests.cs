@@ -60,6 +60,7 @@ namespace UnifiedSupportTool.Tests
             {
                 Assert.True(Ui.WaitFor(() => Ui.Field<Button>(form, "SaveAllFileButton").Enabled));
                 string dump = Path.Combine(folder, "dump.bin");
+                File.WriteAllBytes(dump, new byte[5000]); // an older, longer dump is overwritten
                 Click(form, "SaveAllFileButton", dump);
                 Assert.True(Ui.WaitFor(() => Ui.Field<AutoConfig.ConfigureHsFinal>(form, "ConfigureHsFinal1").Visible));
                 Assert.Equal(FwuTests.Image(1024), File.ReadAllBytes(dump));

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using FL7Library;
 using FlashLoader;
 using Xunit;
+using Ev = FL7Library.FL7Class.ProgressEventType;
 
 namespace UnifiedSupportTool.Tests
 {
@@ -78,6 +79,61 @@ namespace UnifiedSupportTool.Tests
                 Assert.Equal("Error: IH_RECORD_CHECKSUM_ERROR", Ui.Field<TextBox>(slot, "slotProgressInfoTextBox").Text);
                 Assert.Equal(FL7Slot.HandsetStateType.HANDSET_WAITING, slot.State);
                 Assert.False(File.Exists(Path.Combine(images, "COM7.img")));
+            }
+        }
+
+        /// <summary>Raises the library's progress events on the slot, as its callback does.</summary>
+        private static void Raise(FL7Slot slot, params Ev[] events)
+        {
+            foreach (Ev e in events)
+                Ui.Field<FL7Class>(slot, "fl7").OnProgresEvent(new FL7Class.ProgressEventMessageType { ProgressInd = new FL7Class.ProgressIndType { Event = e } });
+        }
+
+        private static void RaiseError(FL7Slot slot)
+        {
+            Ui.Field<FL7Class>(slot, "fl7").OnProgresEvent(new FL7Class.ProgressEventMessageType { ProgressErrorCodeInd = new FL7Class.ProgressErrorCodeIndType { Event = Ev.ERROR_CODE_PROGRESS_EVENT, ErrorCode = ErrorCodeType.IH_SYNTAX_ERROR } });
+        }
+
+        [Fact]
+        public void ARunThatEndsWithoutCompletingLeavesBootModeReady()
+        {
+            string images;
+            string hex = WriteHex(FwuTests.Image(100), out images);
+            using (FL7Slot ended = NewSlot(hex), notInBootMode = NewSlot(hex), crcError = NewSlot(hex), eraseError = NewSlot(hex), startError = NewSlot(hex))
+            {
+                Raise(ended, Ev.THREAD_BEGIN_EVENT);
+                Assert.False(Ui.Field<Button>(ended, "bootModeButton").Enabled);
+                Raise(ended, Ev.THREAD_END_EVENT);
+                Raise(notInBootMode, Ev.THREAD_BEGIN_EVENT, Ev.BEGIN_DOWNLOAD_FLASHLOADER_PROGRSS_EVENT, Ev.TARGET_NOT_BOOT_MODE_PROGRESS_EVENT);
+                Assert.Equal("Remove handset from charger", Ui.Field<TextBox>(notInBootMode, "slotProgressInfoTextBox").Text);
+                Raise(crcError, Ev.THREAD_BEGIN_EVENT, Ev.END_DOWNLOAD_FLASHLOADER_PROGRSS_EVENT, Ev.END_ERASE_PROGRESS_EVENT, Ev.CRC32_ERROR_PROGRESS_EVENT, Ev.THREAD_END_EVENT);
+                Assert.Equal("Failed", FwuTests.Result(Ui.Field<SlotStatusFinal>(crcError, "slotStatusFinal")));
+                foreach (FL7Slot slot in new[] { ended, notInBootMode, crcError })
+                    Assert.True(Ui.Field<Button>(slot, "bootModeButton").Enabled);
+
+                // An error stops the erase and no-response timers, so its text stays.
+                Raise(eraseError, Ev.THREAD_BEGIN_EVENT, Ev.END_DOWNLOAD_FLASHLOADER_PROGRSS_EVENT, Ev.BEGIN_ERASE_PROGRESS_EVENT);
+                RaiseError(eraseError);
+                Ui.Field<Button>(startError, "slotStartButton").Enabled = true;
+                Ui.Field<Button>(startError, "slotStartButton").PerformClick();
+                Assert.False(Ui.Field<Button>(startError, "slotStartButton").Enabled);
+                RaiseError(startError);
+                Ui.WaitFor(() => false, 3500);
+                Assert.Equal("Error: IH_SYNTAX_ERROR", Ui.Field<TextBox>(eraseError, "slotProgressInfoTextBox").Text);
+                Assert.Equal("Error: IH_SYNTAX_ERROR", Ui.Field<TextBox>(startError, "slotProgressInfoTextBox").Text);
+            }
+        }
+
+        [Fact]
+        public void BootModeOnAPortThatCannotBeOpenedKeepsStartOff()
+        {
+            string images;
+            using (FL7Slot slot = NewSlot(WriteHex(FwuTests.Image(100), out images)))
+            {
+                Ui.Field<Button>(slot, "bootModeButton").PerformClick();
+                Assert.Equal("Please remove dongle and try again", Ui.Field<TextBox>(slot, "slotProgressInfoTextBox").Text);
+                Assert.False(Ui.Field<Button>(slot, "slotStartButton").Enabled);
+                Assert.True(Ui.Field<Button>(slot, "bootModeButton").Enabled);
             }
         }
 

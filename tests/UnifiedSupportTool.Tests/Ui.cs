@@ -42,7 +42,7 @@ namespace UnifiedSupportTool.Tests
 
         /// <summary>
         /// Runs the action while answering the modal windows it opens: a file dialog gets the file
-        /// name and its Open/Save button; a message box is answered Yes, or closed. Returns the message boxes' texts.
+        /// name and its Open/Save button; a message box is answered Yes or OK, or closed. Returns the message boxes' texts.
         /// </summary>
         public static System.Collections.Generic.List<string> Answering(Action action, string fileName = null)
         {
@@ -50,12 +50,12 @@ namespace UnifiedSupportTool.Tests
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form form in Application.OpenForms)
+                foreach (Form form in Application.OpenForms.Cast<Form>().OrderBy(f => f.GetType().Name != "MessageBoxForm"))
                 {
                     if (form.GetType().Name == "MessageBoxForm")
                     {
                         messages.Add(Field<string>(form, "msgbox_text"));
-                        Button yes = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes");
+                        Button yes = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == "Yes" || b.Text == "OK");
                         form.BeginInvoke(new Action(() => { if (yes != null) yes.PerformClick(); else form.Close(); }));
                         return;
                     }
@@ -66,7 +66,7 @@ namespace UnifiedSupportTool.Tests
                     if (name != null && ok != null && fileName != null)
                     {
                         name.Text = fileName;
-                        ok.PerformClick();
+                        form.BeginInvoke(new Action(ok.PerformClick)); // out of this tick, which a modal prompt would hold
                         return;
                     }
                 }

@@ -429,14 +429,15 @@ namespace FL7Library
             // Set the FL7 Interface ProgramOptions Data Structure
             ProgramOptionsStructSize = Marshal.SizeOf(programoptions);
             ProgramOptionsPtr = Marshal.AllocHGlobal(ProgramOptionsStructSize);
-            // The marshalled copy holds native copies of the string fields. Because FreeHGlobal
-            // below does not release those copies, each run leaves them allocated.
+            // The marshalled copy holds native copies of the string fields; DestroyStructure below
+            // releases them before FreeHGlobal frees the block.
             Marshal.StructureToPtr(programoptions, ProgramOptionsPtr, false);
 
             //Call the main program entry
             ErrorCode = NativeMethods.ProgramEntryPoint(ProgramOptionsPtr);
             // Both buffers are freed right after the call returns, so the native library must not
             // keep either pointer past ProgramEntryPoint.
+            Marshal.DestroyStructure(ProgramOptionsPtr, typeof(ProgramOptionsType));
             Marshal.FreeHGlobal(ProgramOptionsPtr);
 
             if (PatchRecordPtr != IntPtr.Zero)

@@ -14,6 +14,6 @@ namespace FL7Library
         internal static extern ErrorCodeType ProgramEntryPoint(IntPtr ProgramOptions);
 
         [DllImport("FL7.dll", EntryPoint = "ReadFlashLoaderCapability", CallingConvention = CallingConvention.StdCall)]
-        internal static extern ErrorCodeType ReadFlashLoaderCapability([MarshalAs (UnmanagedType.LPStruct)] FlashLoaderCapabilityType cap);
+        internal static extern ErrorCodeType ReadFlashLoaderCapability(out FlashLoaderCapabilityType cap);
     }
 }

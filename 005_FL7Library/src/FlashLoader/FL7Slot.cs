@@ -131,6 +131,11 @@ namespace FlashLoader
 			else	// File selected
 			{
                 SetToBootMode();
+                // A port that could not be opened keeps its warning, and Start stays disabled.
+                if (!comPort.IsOpen)
+                {
+                    return;
+                }
 
                 EnableButton(bootModeButton, false);
                 EnableButton(slotStartButton, true);
@@ -226,7 +231,8 @@ namespace FlashLoader
                     // Raising RTS holds the handset in boot mode until Start releases it.
                     comPort.RtsEnable = true;
                 }
-                catch (UnauthorizedAccessException)
+                // A port in use or one already gone (its dongle just unplugged) is not opened.
+                catch (Exception e) when (e is UnauthorizedAccessException || e is IOException)
                 {
                     UpdateText(slotProgressInfoTextBox, "Please remove dongle and try again");
                 }
@@ -508,6 +514,7 @@ namespace FlashLoader
 				break;
 					
 				case FL7Class.ProgressEventType.ERROR_CODE_PROGRESS_EVENT:
+                    noResponseTimer.Stop();
 					UpdateText(slotProgressInfoTextBox, "Error: " + Message.ProgressErrorCodeInd.ErrorCode);
 					SetToWaitingState();
 				break;
@@ -537,13 +544,12 @@ namespace FlashLoader
 				break;
 
 				case FL7Class.ProgressEventType.THREAD_END_EVENT:
-					UpdateProgressStatus(HandsetStateType.HANDSET_WAITING);
-                    State = HandsetStateType.HANDSET_WAITING;
+					SetToWaitingState();
 				break;
 
 				case FL7Class.ProgressEventType.TARGET_NOT_BOOT_MODE_PROGRESS_EVENT:
-					UpdateProgressStatus(HandsetStateType.HANDSET_WAITING);
-                    State = HandsetStateType.HANDSET_WAITING;
+					UpdateText(slotProgressInfoTextBox, "Remove handset from charger");
+					SetToWaitingState();
                 break;
 				
 				case FL7Class.ProgressEventType.ERROR_CODE_PROGRESS_EVENT:
@@ -601,8 +607,7 @@ namespace FlashLoader
 
 				case FL7Class.ProgressEventType.THREAD_END_EVENT:
                     eraseTimer.Stop();
-					UpdateProgressStatus(HandsetStateType.HANDSET_WAITING);
-                    State = HandsetStateType.HANDSET_WAITING;
+					SetToWaitingState();
 				break;
 
 				case FL7Class.ProgressEventType.END_ERASE_PROGRESS_EVENT:
@@ -613,6 +618,7 @@ namespace FlashLoader
 					break;
 
                 case FL7Class.ProgressEventType.ERROR_CODE_PROGRESS_EVENT:
+                    eraseTimer.Stop();
 					UpdateText(slotProgressInfoTextBox, "Error: " + Message.ProgressErrorCodeInd.ErrorCode);
 					SetToWaitingState();
 				break;
@@ -711,6 +717,9 @@ namespace FlashLoader
 				break;
 
 				case FL7Class.ProgressEventType.THREAD_END_EVENT:
+                    // As after a completed update, boot mode is offered for a retry or the next
+                    // handset.
+                    EnableButton(bootModeButton, true);
 				break;
 			}
 		}
