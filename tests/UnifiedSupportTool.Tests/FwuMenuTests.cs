@@ -95,6 +95,10 @@ namespace UnifiedSupportTool.Tests
                     f.Dispose();
 
                 string cfg = Path.Combine(AppData.Folder, "ModelName.cfg");
+                string[] before = File.ReadAllLines(cfg);
+                Ui.Field<TextBox>(config, "enterDeviceNameTextBox").Text = "G,999";
+                Assert.Contains("Invalid characters in name", Ui.Answering(() => Ui.Field<Button>(config, "saveButton").PerformClick()));
+                Assert.Equal(before, File.ReadAllLines(cfg));
                 Ui.Field<TextBox>(config, "enterDeviceNameTextBox").Text = "G999";
                 Ui.Field<ComboBox>(config, "baudRateComboBox").SelectedItem = "57600";
                 Ui.Answering(() => Ui.Field<Button>(config, "saveButton").PerformClick());

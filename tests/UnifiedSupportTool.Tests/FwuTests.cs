@@ -72,12 +72,42 @@ namespace UnifiedSupportTool.Tests
                 Ui.Answering(() => Ui.Field<Button>(menu, "browseButton").PerformClick(), bin);
                 Assert.Equal("0x5590", panel.FwuComm.LocalSettings.selectedFileFwVersion);
                 Ui.Field<Button>(panel, "buttonForcedStart").PerformClick();
+                // Clean up UI keeps the updating panel while the UART tab hides the USB tab.
+                var tabs = Ui.Field<TabControl>(form, "modeTabControl");
+                tabs.SelectedIndex = 1;
+                Ui.Field<ToolStripMenuItem>(form, "cleanUpUIToolStripMenuItem").PerformClick();
+                Assert.Same(panel, Panels(form).Values.Single());
+                tabs.SelectedIndex = 0;
                 Assert.True(Ui.WaitFor(() => panel.State == HandsetStateType.HANDSET_UPDATE_COMPLETED, 30000));
                 Assert.True(Ui.WaitFor(() => Result(panel.PanelStatusFinal1) == "Completed"));
                 Assert.Equal(image, File.ReadAllBytes(Path.ChangeExtension(handset, "flash")));
                 Assert.Contains("version=5590", File.ReadAllLines(handset));
                 Ui.Field<ToolStripMenuItem>(form, "cleanUpUIToolStripMenuItem").PerformClick();
                 Assert.Empty(Panels(form));
+            }
+            finally
+            {
+                Release(form);
+            }
+        }
+
+        [Fact]
+        public void StartOnAnAProjectHandsetReadsTheFileVersionAsHex()
+        {
+            AppData.Install();
+            string folder = Ui.NewHandsetFolder();
+            Ui.AddHandset(folder, "hs1", "ab12", version: "A581");
+            var form = new MainForm("", "");
+            try
+            {
+                form.Show();
+                Assert.True(Ui.WaitFor(() => Panels(form).Count == 1));
+                PanelDevice panel = Panels(form).Values.Single();
+                Ui.Field<SelectDownloadMenu>(form, "usbSelectDownloadMenu1").ReadFile(WriteBin(folder, Image(1024), version: 0x5B9A));
+                Assert.True(Ui.WaitFor(() => panel.DeviceInfoDataTextBox.Text.Contains("0xA581")));
+                Ui.Field<Button>(panel, "buttonForcedStart").PerformClick();
+                // The major number 0xAB from the file's version digits is past 0x10: a selective reset.
+                Assert.Equal(EepromReset.SelectiveReset, panel.FwuComm.LocalSettings.defaultEepromOnCompletion);
             }
             finally
             {

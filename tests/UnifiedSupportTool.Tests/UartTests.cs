@@ -138,6 +138,24 @@ namespace UnifiedSupportTool.Tests
         }
 
         [Fact]
+        public void EachDongleGetsASlotUntilTheScreenIsClosed()
+        {
+            AppData.Install();
+            Ui.NewHandsetFolder();
+            Environment.SetEnvironmentVariable("UST_DONGLES", @"USB\VID_10C4&PID_EA60\0001=COM5");
+            var form = new BRIDATIA.MainForm("", "");
+            form.Show();
+            var slots = Ui.Field<Dictionary<string, object>>(form, "connectedDevices");
+            Assert.True(Ui.WaitFor(() => slots.Count == 1));
+            Assert.Equal("1", ((FL7Slot)slots["COM5"]).SlotNumberLabel);
+            FwuTests.Release(form);
+            Environment.SetEnvironmentVariable("UST_DONGLES", @"USB\VID_10C4&PID_EA60\0001=COM5;USB\VID_10C4&PID_EA60\0002=COM6");
+            Ui.WaitFor(() => false, 2500);
+            Environment.SetEnvironmentVariable("UST_DONGLES", null);
+            Assert.Single(slots);
+        }
+
+        [Fact]
         public void UartManagerReportsDonglesOfItsVidAndPidComingAndGoing()
         {
             Environment.SetEnvironmentVariable("UST_DONGLES", @"USB\VID_10C4&PID_EA60\0001=COM5;USB\VID_10C4&PID_EA61\0002=COM6;usb\vid_10c4&pid_ea60\0003=COM9");

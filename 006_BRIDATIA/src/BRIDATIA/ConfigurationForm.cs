@@ -81,7 +81,7 @@ namespace BRIDATIA
                 string strLine;
                 int lines = 0;
                 int idx;
-                System.IO.StreamReader file = new System.IO.StreamReader(fileName);
+                using (System.IO.StreamReader file = new System.IO.StreamReader(fileName))
                 while ((strLine = file.ReadLine()) != null)
                 {
                     // Both counters restart for each line so the check below sees only that line.
@@ -106,8 +106,8 @@ namespace BRIDATIA
                         cfgCnt++;
                         index = idx + 1;
                     }
-                    //each cfg item should be enclosed in "" and items separated by ,
-                    if (cfgIdx != 2 * (cfgCnt + 1) || cfgIdx < 3)
+                    //each cfg item should be enclosed in "" and items separated by , (at least three items)
+                    if (cfgIdx != 2 * (cfgCnt + 1) || cfgIdx < 6)
                     {
                         MessageBox.Show("CFG format NOT correct in line " + lines +
                                         "\nFormat: \"Model Name\",\"COM Port\", \"Flash Type\" !");
@@ -119,7 +119,6 @@ namespace BRIDATIA
                     dataArray.Add(strLine.Split(','));
                 }
 
-                file.Close();
                 return true;
             }
             catch (Exception ex)
@@ -134,8 +133,7 @@ namespace BRIDATIA
         {
             try
             {
-                StreamWriter file = new StreamWriter(fileName, append);
-
+                using (StreamWriter file = new StreamWriter(fileName, append))
                 for (int i = 0; i < dataArray.Count; ++i)
                 {
                     // Null rows are skipped, which is how removeButton_Click drops an entry
@@ -149,7 +147,6 @@ namespace BRIDATIA
                     }
                 }
 
-                file.Close();
                 return true;
             }
             catch (Exception ex)
@@ -236,7 +233,8 @@ namespace BRIDATIA
                 // FindString.
                 newModel[2] = targetTypeComboBox.SelectedItem.ToString();
 
-                if (IsValidFilename(newModel[0]) == false)
+                // A comma would split the name into two fields of the cfg line.
+                if (IsValidFilename(newModel[0]) == false || newModel[0].Contains(","))
                 {
                     MessageBox.Show("Invalid characters in name");
                     return;

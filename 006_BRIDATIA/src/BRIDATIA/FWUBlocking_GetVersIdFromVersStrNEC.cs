@@ -90,8 +90,8 @@ namespace BRIDATIA
         {
             ushort RetVal = 0;
             // Defaults to release; development when version and branch are all zero, when nightly,
-            // or when the version digits equal the link-date digits.
-            if ((version == "0000") && (branch == "0000") || isNightlyBuild || version == LinkDate)
+            // or when the version digits equal the link-date digits (both present).
+            if ((version == "0000") && (branch == "0000") || isNightlyBuild || (version != "" && version == LinkDate))
             {
                 RetVal = 1;
             }

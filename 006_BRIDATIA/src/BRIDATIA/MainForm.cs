@@ -51,7 +51,8 @@ namespace BRIDATIA
         private UInt16 numberOfUarts;
 
         /// <summary>
-        /// Shared by the UART add handler and Controltabs, both of which can run off the UI thread.
+        /// Guards the UART slots: shared by the UART add and remove handlers, the slot layout and
+        /// Controltabs, which can run off the UI thread.
         /// </summary>
         private static Object _syncRoot = new Object();
         private ToolWarning warnings = new ToolWarning();
@@ -335,14 +336,18 @@ namespace BRIDATIA
             // Runs backwards because entries are removed by index. Keys and Values of a Dictionary
             // enumerate in the same order, and removing an entry does not reorder the others, so
             // index i names the same entry in both. Finished, failed and hidden panels are reset
-            // to waiting, and their slots go back for reuse.
+            // to waiting, their handles and workers are released, and their slots go back for
+            // reuse. A hidden panel is one taken off the USB tab; Visible would also be false for
+            // every panel while the UART tab is showing.
             for (int i = ListOfConnectedDevices.Count - 1; i >= 0; i--)
             {
-                if (!ListOfConnectedDevices.Values.ElementAt(i).Visible ||
+                if (!usbTabPage.Controls.Contains(ListOfConnectedDevices.Values.ElementAt(i)) ||
                     ListOfConnectedDevices.Values.ElementAt(i).State == HandsetStateType.HANDSET_UPDATE_FAILED ||
                     ListOfConnectedDevices.Values.ElementAt(i).State == HandsetStateType.HANDSET_UPDATE_COMPLETED)
                 {
                     ListOfConnectedDevices.Values.ElementAt(i).State = HandsetStateType.HANDSET_WAITING;
+                    ListOfConnectedDevices.Values.ElementAt(i).FwuComm.LocalHid.CloseHidHandle();
+                    ListOfConnectedDevices.Values.ElementAt(i).StopUiBackgroundWorker();
                     slotManager.FreeSlot((BRIDATIASlotNmbType)ListOfConnectedDevices.Values.ElementAt(i).HidPanelId);
                     ListOfConnectedDevices.Values.ElementAt(i).Hide();
                     usbTabPage.Controls.Remove(ListOfConnectedDevices.Values.ElementAt(i));
@@ -579,7 +584,7 @@ namespace BRIDATIA
                 }
                 // A known serial number means the same handset came back. Its panel, slot and
                 // state are reused instead of taking a new slot.
-                if (ListOfConnectedDevices.ContainsKey(e.Info.serialNumber))
+                if (e.Info.serialNumber != null && ListOfConnectedDevices.ContainsKey(e.Info.serialNumber))
                 {
                     PanelDevice oldpanel = ListOfConnectedDevices[e.Info.serialNumber];
                     oldpanel.Show();
@@ -822,12 +827,16 @@ namespace BRIDATIA
 
                 connectedDevices.Add(e.Port, dev);
                 // The event can arrive off the UI thread, and the layout touches controls, so it
-                // is marshalled over and waited for while the lock is held.
+                // is marshalled over without waiting: the UI thread may itself be waiting for the
+                // lock in Controltabs. There it takes the lock to lay out the slots.
                 if (this.InvokeRequired)
                 {
-                    this.Invoke(new Action(() =>
+                    this.BeginInvoke(new Action(() =>
                     {
-                        RedrawSlot();
+                        lock (_syncRoot)
+                        {
+                            RedrawSlot();
+                        }
                     }));
                 }
                 else
@@ -861,7 +870,10 @@ namespace BRIDATIA
                 {
                     uartTabPage.Controls.Remove((UserControl)connectedDevices[e.Port]);
                 }
-                connectedDevices.Remove(e.Port);
+                lock (_syncRoot)
+                {
+                    connectedDevices.Remove(e.Port);
+                }
             }
         }
 
@@ -1286,7 +1298,7 @@ namespace BRIDATIA
             {
                 String line;
                 int lineNumber = 0;
-                StreamReader fileRead = new StreamReader(fileName);
+                using (StreamReader fileRead = new StreamReader(fileName))
                 while ((line = fileRead.ReadLine()) != null)
                 {
                     int nbrQuotes = 0;
@@ -1312,9 +1324,9 @@ namespace BRIDATIA
                     // Every field must be quoted, so a valid line has two quotes per field and one
                     // comma fewer than fields. For example, "A","B","C" has 6 quotes and 2 commas,
                     // and 6 == 2 * (2 + 1). A comma inside a quoted value adds a comma without
-                    // adding quotes, which breaks the equality. Fewer than 3 quotes means fewer
-                    // than two fields. Any bad line ends the process with exit code 1.
-                    if ((nbrQuotes != 2 * (nbrCommas + 1)) || (nbrQuotes < 3)) //If a comma (,) is within a string value
+                    // adding quotes, which breaks the equality. Fewer than 6 quotes means fewer
+                    // than three fields. Any bad line ends the process with exit code 1.
+                    if ((nbrQuotes != 2 * (nbrCommas + 1)) || (nbrQuotes < 6)) //If a comma (,) is within a string value
                     {
                         MessageBox.Show("CFG format NOT correct in line " + lineNumber + "\nFormat: \"Model Name\",\"COM Port\", \"Flash Type\" !");
                         Environment.Exit(1);
@@ -1322,7 +1334,6 @@ namespace BRIDATIA
                     dataArray.Add(line.Split(','));
                     lineCount++;
                 }
-                fileRead.Close();
                 return true;
             }
             catch (Exception e)
@@ -1334,17 +1345,16 @@ namespace BRIDATIA
         private bool WriteCfgFile(List<string[]> dataArray, string fileName)
         {
             // Writes exactly five quoted fields per row, so every row must have at least five
-            // elements. A shorter row throws; the exception is caught and shown, false is
-            // returned, and the rows before it are already written.
+            // elements. A shorter row throws; the file is closed, the exception is caught and
+            // shown, false is returned, and the rows before it are already written.
             try
             {
-                StreamWriter fileWrite = new StreamWriter(fileName);
+                using (StreamWriter fileWrite = new StreamWriter(fileName))
                 for (int i = 0; i < dataArray.Count; i++)
                 {
                     string l = "\"" + dataArray[i][0] + "\",\"" + dataArray[i][1] + "\",\"" + dataArray[i][2] + "\",\"" + dataArray[i][3] + "\",\"" + dataArray[i][4] + "\"";
                     fileWrite.WriteLine(l);
                 }
-                fileWrite.Close();
                 return true;
             }
             catch (Exception e)
@@ -1676,6 +1686,7 @@ namespace BRIDATIA
                 RemoveHidFromList(hidPanel);
             }
             ListOfConnectedDevices.Clear();
+            numberOfHandsets = 0;
             // The list and masterHid are left null, so AddUsbManager must follow before any USB
             // event or panel access.
             ListOfConnectedDevices = null;
@@ -1774,9 +1785,12 @@ namespace BRIDATIA
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
+            if (disposing)
             {
                 uartManager.Dispose();
+            }
+            if (disposing && (components != null))
+            {
                 components.Dispose();
             }
             base.Dispose(disposing);

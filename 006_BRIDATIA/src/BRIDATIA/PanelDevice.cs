@@ -177,10 +177,12 @@ namespace BRIDATIA
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                fwuComm.Dispose();
+            }
             if (disposing && (components != null))
             {
-                // fwuComm is disposed only when components is non-null.
-                fwuComm.Dispose();
                 components.Dispose();
             }
             base.Dispose(disposing);
@@ -386,15 +388,14 @@ namespace BRIDATIA
             // The third character of a version string separates the two projects. When the handset
             // is on the 'A' project and the file is not, the major number is built from the file
             // version's characters 5 and 3 in that order, and the minor number from the branch
-            // after its first two characters. Both are parsed as decimal, but they are compared
-            // with hex limits (0x10 = 16, 0x6 = 6). Example: major 15 gives a master reset, while
-            // major 16 with minor 6 gives a selective reset. This throws if either string is too
-            // short or not numeric.
+            // after its first two characters. Both are parsed as hex and compared with hex limits
+            // (0x10, 0x6). Example: major 0x0F gives a master reset, while major 0x10 with minor
+            // 0x6 gives a selective reset. This throws if either string is too short or not hex.
             if ((FwuComm.LocalHSinfo.Version[2] == 'A') && (FwuComm.LocalSettings.selectedFileFwVersion[2] != 'A'))
             {
                 Int16 major = Convert.ToInt16("" + FwuComm.LocalSettings.selectedFileFwVersion[5]
-                                                 + FwuComm.LocalSettings.selectedFileFwVersion[3]);
-                Int16 minor = Convert.ToInt16(FwuComm.LocalSettings.selectedFileFwBranch.Substring(2));
+                                                 + FwuComm.LocalSettings.selectedFileFwVersion[3], 16);
+                Int16 minor = Convert.ToInt16(FwuComm.LocalSettings.selectedFileFwBranch.Substring(2), 16);
                 Int16 majorLimit = 0x10;
                 Int16 minorLimit = 0x6;
                 if ((major < majorLimit) || ((major == majorLimit) && (minor < minorLimit)))
@@ -500,13 +501,22 @@ namespace BRIDATIA
         }
 
         /// <summary>
-        /// Detaches the handlers so a finished worker holds no references to this panel.
+        /// Detaches the handlers so a finished worker holds no references to this panel. A read
+        /// loop that ended on an error ends the update as failed, with the error shown.
         /// </summary>
         private void WorkCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             worker.DoWork -= new DoWorkEventHandler(BackgroundTask);
             worker.ProgressChanged -= new ProgressChangedEventHandler(ProgressChanged);
             worker.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(WorkCompleted);
+            if (e.Error != null)
+            {
+                updateInProgress = false;
+                panelStatusFinal1.SetToFailed();
+                State = HandsetStateType.HANDSET_UPDATE_FAILED;
+                TextBoxProgressInfoText = e.Error.Message;
+                PanelStatusProgressHide();
+            }
         }
 
 
@@ -659,9 +669,9 @@ namespace BRIDATIA
         private int GetProgessPercentage()
         {
             // Integer division, so the percentage rounds down. Example: package 59 with 20
-            // packages per percent shows 2. This throws if packagesPerPercentage is still 0, which
-            // is the case before any start confirmation has been received.
-            return packageNr / packagesPerPercentage;
+            // packages per percent shows 2. Before any start confirmation packagesPerPercentage is
+            // still 0, and the progress is 0.
+            return packagesPerPercentage == 0 ? 0 : packageNr / packagesPerPercentage;
         }
 
         public void Exit()

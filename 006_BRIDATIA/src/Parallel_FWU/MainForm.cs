@@ -362,8 +362,10 @@ namespace Parallel_FWU
             // Remove inactive HIDs // Overtaken HID no more visible
             for (int HidNo = (ListOfConnectedDevices.Count - 1); HidNo >= 0; HidNo--)
             {
-                // check if device is still connected or has not started the update process
-                if ((ListOfConnectedDevices.Values.ElementAt(HidNo).Visible == false)
+                // check if device is still connected or has not started the update process; a
+                // hidden panel is one taken off the USB tab (Visible is false for all of them
+                // while the UART tab shows)
+                if ((usbTabPage.Controls.Contains(ListOfConnectedDevices.Values.ElementAt(HidNo)) == false)
                      || (ListOfConnectedDevices.Values.ElementAt(HidNo).State == HandsetStateType.HANDSET_UPDATE_FAILED)
                      || (ListOfConnectedDevices.Values.ElementAt(HidNo).State == HandsetStateType.HANDSET_UPDATE_COMPLETED))
                 {
@@ -371,6 +373,9 @@ namespace Parallel_FWU
                     // ElementAt indices in place. Finished and failed panels are dropped even
                     // while the handset is still plugged in.
                     ListOfConnectedDevices.Values.ElementAt(HidNo).State = HandsetStateType.HANDSET_WAITING;
+                    // release its handles and worker, even while the handset is still plugged in
+                    ListOfConnectedDevices.Values.ElementAt(HidNo).FwuComm.LocalHid.CloseHidHandle();
+                    ListOfConnectedDevices.Values.ElementAt(HidNo).StopUiBackgroundWorker();
                     // device is not connected - remove it from list ofconnected devices
                     slotManager.FreeSlot((ToolConfig.BRIDATIASlotNmbType)ListOfConnectedDevices.Values.ElementAt(HidNo).HidPanelId);
                     // Hide panel
@@ -886,10 +891,11 @@ namespace Parallel_FWU
 
                 connectedDevices.Add(port, control);
 
-                // Layout must run on the UI thread. Invoke waits for it while the lock is held.
+                // Layout must run on the UI thread. BeginInvoke does not wait for it, because the UI
+                // thread may itself be waiting for the lock in Controltabs; it takes the lock there.
                 if (this.InvokeRequired)
                 {
-                    this.Invoke((MethodInvoker)(() => { RedrawSlot(); })); 
+                    this.BeginInvoke((MethodInvoker)(() => { lock (this) { RedrawSlot(); } })); 
                 }
                 else
                 {
@@ -921,7 +927,10 @@ namespace Parallel_FWU
                 {
                     uartTabPage.Controls.Remove((UserControl)connectedDevices[port]);
                 }
-                connectedDevices.Remove(port);
+                lock (this)
+                {
+                    connectedDevices.Remove(port);
+                }
             }
         }
         /// <summary>

@@ -84,7 +84,7 @@ namespace Parallel_FWU
             this.cleanUpUIToolStripMenuItem,
             this.preferencesAutoToolStripMenuItem,
             this.automaticallyStartUpgradeToolStripMenuItem,
-            });
+            this.configurationToolStripMenuItem});
             this.preferencesToolStripMenuItem.Name = "preferencesToolStripMenuItem";
             this.preferencesToolStripMenuItem.Size = new System.Drawing.Size(80, 20);
             this.preferencesToolStripMenuItem.Text = "Preferences";

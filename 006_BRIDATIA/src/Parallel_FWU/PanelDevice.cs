@@ -798,11 +798,13 @@ namespace Parallel_FWU
 
         protected override void Dispose(bool disposing)
         {
-            // The communication object is disposed together with the designer components, and only
-            // when components exist.
-            if (disposing && (components != null))
+            // The communication object is disposed whether or not designer components exist.
+            if (disposing)
             {
                 fwuComm.Dispose();
+            }
+            if (disposing && (components != null))
+            {
                 components.Dispose();
             }
             base.Dispose(disposing);
