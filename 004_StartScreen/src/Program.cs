@@ -22,13 +22,14 @@ namespace StartScreen
             try
             {
                 /* Get application name */
-                var appName = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+                var currentApp = System.Diagnostics.Process.GetCurrentProcess();
+                var appName = currentApp.ProcessName;
 
                 /* Checks for multiple instances of the application */
                 var openApp = System.Diagnostics.Process.GetProcessesByName(appName);
                 // The list includes this process, so it is never empty; the copy to bring to the
                 // front is another one.
-                var packagePopApp = openApp.FirstOrDefault(other => other.Id != System.Diagnostics.Process.GetCurrentProcess().Id) ?? openApp[0];
+                var packagePopApp = openApp.FirstOrDefault(other => other.Id != currentApp.Id) ?? openApp[0];
 
                 // Matching is by process name only, so any running process with the same name
                 // counts as an open instance.
