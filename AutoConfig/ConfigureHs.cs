@@ -335,7 +335,7 @@ namespace AutoConfig
                             Debug.WriteLine("Auto Config - NVS_WRITE_CFM");
                             var writeCfm = (AutoConfigWriteCfmType)this.hid.DeserializeToMail(mail, typeof(AutoConfigWriteCfmType));
                             this.HandleWriteCfm(writeCfm);
-                            Debug.WriteLine("Debug Report - timerWriteCfm.Stop()");
+                            Debug.WriteLine("Auto Config - timerWriteCfm.Stop()");
                             break;
 
                         // The info confirm carries variable-length strings, so it is parsed by
@@ -344,7 +344,7 @@ namespace AutoConfig
                             this.timerInfoCfm.Stop();
                             string infoToLabel = this.HandleAutoConfigInfoCfm(mail);
                             this.UpdateAutoHSInfoLabel(infoToLabel);
-                            Debug.WriteLine("Debug Report -SERIAL_FWU_INFO_REQ" + infoToLabel);
+                            Debug.WriteLine("Auto Config - SERIAL_FWU_INFO_CFM: " + infoToLabel);
                             break;
 
                         default:
@@ -361,7 +361,7 @@ namespace AutoConfig
         /// </summary>
         private void InitializeHid(ushort vid, ushort pid)
         {
-            this.hid = new Hid((int)vid, (int)pid);
+            this.hid = new Hid(vid, pid);
             this.hid.Name = "Auto Config Hid";
             List<WFF_GenericHID_Communication_Library.WFF_GenericHID_Communication_Library.deviceInformationStructure> deviceStructList = this.hid.listHidDevices();
             if (deviceStructList.Any())
@@ -499,13 +499,13 @@ namespace AutoConfig
         #region Timer Callbacks
         private void timerStartCfmTimeoutCallback(Object sender, EventArgs e)
         {
-            Debug.WriteLine("Debug Report - Timeout, no start confirm received");
+            Debug.WriteLine("Auto Config - Timeout, no start confirm received");
             this.SendStartReq();
         }
 
         private void timerRestartCfmTimeoutCallback(Object sender, EventArgs e)
         {
-            Debug.WriteLine("Debug Report - Timeout, no restart confirm received");
+            Debug.WriteLine("Auto Config - Timeout, no restart confirm received");
             this.SendRestartReq();
         }
 
@@ -514,7 +514,7 @@ namespace AutoConfig
         /// </summary>
         private void timerReadCfmTimeoutCallback(Object sender, EventArgs e)
         {
-            Debug.WriteLine("Debug Report - Timeout, no read confirm received");
+            Debug.WriteLine("Auto Config - Timeout, no read confirm received");
             switch (this.callbackFromStartState)
             {
                 case CallbackState.READ_STATE:
@@ -533,19 +533,19 @@ namespace AutoConfig
         /// </summary>
         private void timerWriteCfmTimeoutCallback(Object sender, EventArgs e)
         {
-            Debug.WriteLine("Debug Report - Timeout, no write confirm received");
+            Debug.WriteLine("Auto Config - Timeout, no write confirm received");
             this.bytesToSendOffset -= this.bytesSentUnconfirmed;
             this.SendWriteReq();
         }
 
         private void timerInfoCfmTimeoutCallback(Object sender, EventArgs e)
         {
-            Debug.WriteLine("Debug Report - Timeout, no info confirm received");
+            Debug.WriteLine("Auto Config - Timeout, no info confirm received");
             this.SendInfoReq();
         }
         #endregion
 
-        #region Ready sending functions for send Req and processing Cfm
+        #region Sending requests and processing confirms
         /// <summary>
         /// The timer starts before the send, so a failed SendMail is also retried after 3000 ms.
         /// </summary>
@@ -622,7 +622,7 @@ namespace AutoConfig
             Debug.WriteLine("Auto Config - SendWriteReq(). Index : " + this.bytesToSendOffset);
             bool retVal = false;
             this.timerWriteCfm.Start();
-            Debug.WriteLine("Debug Report - timerWriteCfm.Start()");
+            Debug.WriteLine("Auto Config - timerWriteCfm.Start()");
 
             AutoConfigWriteReqType writeReq = new AutoConfigWriteReqType();
             writeReq.Primitive = RosPrimitiveType.NVS_WRITE_REQ;
@@ -697,12 +697,11 @@ namespace AutoConfig
             byteIndex += infoCfm.iProductLength;
             this.localHSinfo.sManufacturer = Encoding.ASCII.GetString(message, byteIndex, infoCfm.iManufacturerLength - 1);
             uint rawdata = 0;
-            uint swversion = 0;
             byteIndex += infoCfm.iManufacturerLength;
             for (int i = 0; i < infoCfm.iLinkDateSize; i++)
             {
                 rawdata = message[i + byteIndex];
-                this.localHSinfo.LinkDate += Convert.ToString((Int64)rawdata, 16).PadLeft(2, '0') + ".";
+                this.localHSinfo.LinkDate += Convert.ToString(rawdata, 16).PadLeft(2, '0') + ".";
             }
             rawdata = 0;
             byteIndex += infoCfm.iLinkDateSize;
@@ -712,20 +711,16 @@ namespace AutoConfig
                 // 0x5580.
                 rawdata |= (uint)message[i + byteIndex] << (8 * i);
             }
-            swversion = (uint)rawdata;
-            this.localHSinfo.Version = "0x" + swversion.ToString("X4");
+            this.localHSinfo.Version = "0x" + rawdata.ToString("X4");
             rawdata = 0;
-            swversion = 0;
             byteIndex += infoCfm.iVersionSize;
             for (int i = 0; i < infoCfm.iBranchSize; i++)
             {
                 rawdata |= (uint)message[i + byteIndex] << (8 * i);
             }
-            swversion = (uint)rawdata;
-            this.localHSinfo.Branch = "0x" + swversion.ToString("X4");
+            this.localHSinfo.Branch = "0x" + rawdata.ToString("X4");
 
-            string infoString;
-            infoString = LocalHid.Name + "\t\tSW info confirm received by PC";
+            string infoString = LocalHid.Name + "\t\tSW info confirm received by PC";
             Debug.WriteLine(infoString);
             infoString = "Device\t\t:  " + this.localHSinfo.sProduct + Environment.NewLine +
             "SW version\t\t:  " + this.localHSinfo.Version + Environment.NewLine +
@@ -758,13 +753,13 @@ namespace AutoConfig
             return infoString;
         }
 
-        private void HandleSWVersion(bool ToOld) 
+        private void HandleSWVersion(bool tooOld)
         {
                 // Before the form handle exists, Invoke cannot be called, so the buttons keep
                 // their designer state, which is disabled.
                 if (this.SaveFileButton.IsHandleCreated)
                 {
-                    if (ToOld)
+                    if (tooOld)
                     {
                         MessageBox.Show("Handset version does not support auto configuration.");
                         this.Invoke(new Action(() => this.SaveFileButton.Enabled = false));
@@ -790,7 +785,7 @@ namespace AutoConfig
             bool retVal = false;
             this.numberOfReceivedBytes = LENGTH_OF_MODELVERSION;
             // 28 is the header size of an uploaded file, so writing starts right after the header.
-            this.bytesToSendOffset = 28;
+            this.bytesToSendOffset = LENGTH_OF_MODELVERSION + 2;
             if (mail.Status == RsStatusType.RSS_SUCCESS)
             {
                 Debug.WriteLine("Auto Config - HandleStartCfm() Ros.RsStatusType = RSS_SUCCESS");
@@ -961,7 +956,7 @@ namespace AutoConfig
 
         private void UpdateAutoStatusLabel(string text)
         {
-            Debug.WriteLine("Debug Report - " + text);
+            Debug.WriteLine("Auto Config - " + text);
             if (this.InvokeRequired)
             {
                 this.BeginInvoke(new Action(() => this.AutoStatusLabel.Text = text));
@@ -974,7 +969,7 @@ namespace AutoConfig
 
         private void UpdateAutoHSInfoLabel(string text)
         {
-            Debug.WriteLine("Debug Report - " + text);
+            Debug.WriteLine("Auto Config - " + text);
             // This call always uses BeginInvoke, because the method is called from the worker
             // thread.
             this.BeginInvoke(new Action(() => this.AutoHSInfoLabel.Visible = true));
