@@ -250,18 +250,18 @@ namespace DebugReport
             localHSinfo.iPackageSize = SWInfoCfmMail.iPackageSize;
             // The variable fields follow the packed header back to back: product, manufacturer,
             // link date, version, branch. Each offset is the sum of the sizes before it.
-            int iStructSize = Marshal.SizeOf(SWInfoCfmMail);
+            int byteIndex = Marshal.SizeOf(SWInfoCfmMail);
             // Each length includes a terminator byte, which the minus one drops. A product length
             // of 6 reads 5 characters, and the next field starts 6 bytes on.
-            localHSinfo.sProduct = Encoding.ASCII.GetString(message, iStructSize, SWInfoCfmMail.iProductLength - 1);
-            iStructSize += SWInfoCfmMail.iProductLength;
-            localHSinfo.sManufacturer = Encoding.ASCII.GetString(message, iStructSize, SWInfoCfmMail.iManufacturerLength - 1);
+            localHSinfo.sProduct = Encoding.ASCII.GetString(message, byteIndex, SWInfoCfmMail.iProductLength - 1);
+            byteIndex += SWInfoCfmMail.iProductLength;
+            localHSinfo.sManufacturer = Encoding.ASCII.GetString(message, byteIndex, SWInfoCfmMail.iManufacturerLength - 1);
             UInt32 iValueTemp = 0;
             int iValue;
-            iStructSize += SWInfoCfmMail.iManufacturerLength;
+            byteIndex += SWInfoCfmMail.iManufacturerLength;
             for (int i = 0; i < SWInfoCfmMail.iLinkDateSize; i++)
             {
-                iValueTemp = message[i + iStructSize];
+                iValueTemp = message[i + byteIndex];
 
                 // Each link date byte becomes two hex digits and a dot. Bytes 0x20, 0x05 give
                 // "20.05.", including the trailing dot.
@@ -270,31 +270,29 @@ namespace DebugReport
             }
             iValueTemp = 0;
             iValue = 0;
-            iStructSize += SWInfoCfmMail.iLinkDateSize;
+            byteIndex += SWInfoCfmMail.iLinkDateSize;
             for (int i = 0; i < SWInfoCfmMail.iVersionSize; i++)
             {
                 // Bytes are assembled little-endian. Bytes 0x34, 0x12 give 0x1234, shown as
                 // "0x1234".
-                iValueTemp |= (UInt32)message[i + iStructSize] << (8 * i);
+                iValueTemp |= (UInt32)message[i + byteIndex] << (8 * i);
             }
             iValue = (int)iValueTemp;
             // X4 pads to at least four hex digits. Wider values print in full.
             localHSinfo.Version = "0x" + iValue.ToString("X4");
             iValueTemp = 0;
             iValue = 0;
-            iStructSize += SWInfoCfmMail.iVersionSize;
+            byteIndex += SWInfoCfmMail.iVersionSize;
             for (int i = 0; i < SWInfoCfmMail.iBranchSize; i++)
             {
-                iValueTemp |= (UInt32)message[i + iStructSize] << (8 * i);
+                iValueTemp |= (UInt32)message[i + byteIndex] << (8 * i);
             }
             iValue = (int)iValueTemp;
             localHSinfo.Branch = "0x" + iValue.ToString("X4");
 
 
 
-            String text = LocalHid.Name + "\t\t" + "SW info confirm received by PC";
-
-            text = "Device\t\t:  " + localHSinfo.sProduct + Environment.NewLine
+            String text = "Device\t\t:  " + localHSinfo.sProduct + Environment.NewLine
                     + "SW version\t:  " + localHSinfo.Version + Environment.NewLine
                     + "SW branch\t:  " + localHSinfo.Branch;
 
@@ -415,7 +413,7 @@ namespace DebugReport
             // so it wraps to 0 after 256 chunks (65536 bytes).
             numberOfReceivedBytes += (ushort)mail.PartOfDebugReportFile.Length;
 
-            InfoReqType finishReq = new InfoReqType();
+            DebugReportFinishReqType finishReq = new DebugReportFinishReqType();
             StoreDebugReportData(debugReportString);
 
             // The handset paces the transfer. Each data confirm triggers exactly one new data
@@ -429,7 +427,7 @@ namespace DebugReport
             {
                 // All data received send response and close the file
                 finishReq.Primitive = RosPrimitiveType.DEBUG_REPORT_FINISH_REQ;
-                hid.SendMail(finishReq, TaskIdentifier.DEBUG_REPORT_TASK, typeof(DebugReportFinishReqType), (byte)PROG_ID);
+                hid.SendMail(finishReq, TaskIdentifier.DEBUG_REPORT_TASK, typeof(DebugReportFinishReqType), PROG_ID);
 
                 // This runs on the background worker thread, so the text box must be updated
                 // through the UI thread.
