@@ -40,22 +40,22 @@ namespace Common
         /// </summary>
         private List<Handset> ReadConfigurations()
         {
-            System.Xml.Serialization.XmlSerializer reader = null;
+            System.Xml.Serialization.XmlSerializer serializer = null;
             XmlReader xmlReader = null;
             List<Handset> handsetConfig = null;
 
             try
             {
-                reader = new System.Xml.Serialization.XmlSerializer(typeof(List<Handset>));
+                serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<Handset>));
                 System.IO.Stream file = new System.IO.FileStream(configFile, System.IO.FileMode.Open);
                 // Prohibiting DTDs makes a DOCTYPE in the config file throw instead of being
                 // expanded.
                 xmlReader = new XmlTextReader(file) { DtdProcessing = DtdProcessing.Prohibit };
                 // CanDeserialize only checks the root element, so a matching root with malformed
                 // content still throws from Deserialize.
-                if (reader.CanDeserialize(xmlReader))
+                if (serializer.CanDeserialize(xmlReader))
                 {
-                    handsetConfig = (List<Handset>)reader.Deserialize(xmlReader);
+                    handsetConfig = (List<Handset>)serializer.Deserialize(xmlReader);
                 }
             }
             catch (System.IO.IOException e) when (e is System.IO.FileNotFoundException || e is System.IO.DirectoryNotFoundException)
@@ -88,7 +88,7 @@ namespace Common
         /// Overwrites the config file with the serialized list. StreamWriter creates a missing
         /// file, so the FileNotFoundException handler is not expected to run.
         /// </summary>
-        private void WriteConfiguration(List<Handset> List)
+        private void WriteConfiguration(List<Handset> handsets)
         {
             System.IO.TextWriter textWriter = null;
             System.Xml.Serialization.XmlSerializer serializer = null;
@@ -96,8 +96,8 @@ namespace Common
             try
             {
                 textWriter = new System.IO.StreamWriter(configFile);
-                serializer = new System.Xml.Serialization.XmlSerializer(List.GetType());
-                serializer.Serialize(textWriter, List);
+                serializer = new System.Xml.Serialization.XmlSerializer(handsets.GetType());
+                serializer.Serialize(textWriter, handsets);
                 // Closing again in finally is harmless, because a second Close on a StreamWriter
                 // does nothing.
                 textWriter.Close();
