@@ -26,19 +26,19 @@ namespace StartScreen
                 var appName = currentApp.ProcessName;
 
                 /* Checks for multiple instances of the application */
-                var openApp = System.Diagnostics.Process.GetProcessesByName(appName);
+                var openApps = System.Diagnostics.Process.GetProcessesByName(appName);
                 // The list includes this process, so it is never empty; the copy to bring to the
                 // front is another one.
-                var packagePopApp = openApp.FirstOrDefault(other => other.Id != currentApp.Id) ?? openApp[0];
+                var otherApp = openApps.FirstOrDefault(other => other.Id != currentApp.Id) ?? openApps[0];
 
                 // Matching is by process name only, so any running process with the same name
                 // counts as an open instance.
-                if (openApp.Length > 1)
+                if (openApps.Length > 1)
                 {
                     MessageBox.Show("The tool is already open.");
-                    SetForegroundWindow(packagePopApp.MainWindowHandle);
+                    SetForegroundWindow(otherApp.MainWindowHandle);
                     // 9 is SW_RESTORE, which un-minimizes the window.
-                    ShowWindow(packagePopApp.MainWindowHandle, 9);
+                    ShowWindow(otherApp.MainWindowHandle, 9);
                     return;
                 }
 

@@ -79,9 +79,9 @@ namespace StartScreen
 
         private void buttonStartFWU_Click(object sender, EventArgs e)
         {
-            BRIDATIA.MainForm FWU = new BRIDATIA.MainForm("", "");
+            BRIDATIA.MainForm fwuForm = new BRIDATIA.MainForm("", "");
 
-            FWU.Show();
+            fwuForm.Show();
             // Hide rather than Close: this form is the one passed to Application.Run, and closing
             // it would end the message loop.
             this.Hide();
@@ -89,9 +89,9 @@ namespace StartScreen
 
         private void buttonAutoConfiguration_Click(object sender, EventArgs e)
         {
-            AutoConfig.ConfigureHs AC = new AutoConfig.ConfigureHs();
+            AutoConfig.ConfigureHs autoConfigForm = new AutoConfig.ConfigureHs();
 
-            AC.Show();
+            autoConfigForm.Show();
             this.Hide();
         }
 
