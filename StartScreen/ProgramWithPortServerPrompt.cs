@@ -27,7 +27,7 @@ namespace StartScreen
                 // GetProcessesByName includes this process, so processes is never empty; the
                 // fallback to processes[0] only applies when no other copy exists and is then
                 // unused.
-                Process process = processes.FirstOrDefault(other => other.Id != current.Id) ?? processes[0];
+                Process otherProcess = processes.FirstOrDefault(other => other.Id != current.Id) ?? processes[0];
 
                 // A count above one means another copy with the same process name is running; this
                 // copy shows it and exits without starting its own UI.
@@ -36,8 +36,8 @@ namespace StartScreen
                     MessageBox.Show("The tool is already open.");
                     // MainWindowHandle is zero if the other copy has no main window yet, in which
                     // case these calls have no window to act on.
-                    NativeMethods.SetForegroundWindow(process.MainWindowHandle);
-                    NativeMethods.ShowWindow(process.MainWindowHandle, NativeMethods.SW_RESTORE);
+                    NativeMethods.SetForegroundWindow(otherProcess.MainWindowHandle);
+                    NativeMethods.ShowWindow(otherProcess.MainWindowHandle, NativeMethods.SW_RESTORE);
                 }
                 else
                 {
