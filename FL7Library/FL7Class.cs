@@ -261,7 +261,7 @@ namespace FL7Library
         public event ProgressEventHandler EventCB;
         public event ErrorEventHandler ErrorEvent;
 
-        public void OnProgresEvent(ProgressEventMessageType Message)
+        public void OnProgressEvent(ProgressEventMessageType Message)
         {
             if (EventCB != null)
                 EventCB(this, new ProgressEventArgs(Message));
@@ -271,48 +271,48 @@ namespace FL7Library
         {
             // The native library owns the message memory, so it is copied into a managed struct
             // here before any handler runs; handlers get this copy, not the pointer.
-            ProgressEventMessageType PEventMsg = (ProgressEventMessageType)Marshal.PtrToStructure(MessagePtr, typeof(ProgressEventMessageType));
-            OnProgresEvent(PEventMsg);
+            ProgressEventMessageType eventMessage = (ProgressEventMessageType)Marshal.PtrToStructure(MessagePtr, typeof(ProgressEventMessageType));
+            OnProgressEvent(eventMessage);
         }
 
-        ProgramOptionsType programoptions;
+        ProgramOptionsType programOptions;
 
         public TargetType Target
         {
-            get { return programoptions.Target; }
-            set { programoptions.Target = value; }
+            get { return programOptions.Target; }
+            set { programOptions.Target = value; }
         }
 
         public UInt32 ComPort
         {
-            get { return programoptions.Comport; }
-            set { programoptions.Comport = value; }
+            get { return programOptions.Comport; }
+            set { programOptions.Comport = value; }
         }
 
         public UInt32 Baudrate
         {
-            get { return programoptions.Baudrate; }
-            set { programoptions.Baudrate = value; }
+            get { return programOptions.Baudrate; }
+            set { programOptions.Baudrate = value; }
         }
 
         public UInt32 LogOn
         {
             // Only bit 0 of MailLogOn is exposed; the setter keeps the other bits, so writing 3
             // stores 1 and leaves bits 1 and up as they were.
-            get { return programoptions.MailLogOn & 1; }
-            set { programoptions.MailLogOn = (programoptions.MailLogOn & ~1u) | (value & 1); }
+            get { return programOptions.MailLogOn & 1; }
+            set { programOptions.MailLogOn = (programOptions.MailLogOn & ~1u) | (value & 1); }
         }
 
         public EraseMethodType OnlyProgramInUseRegions
         {
-            get { return programoptions.OnlyProgramInUseRegions; }
-            set { programoptions.OnlyProgramInUseRegions = value; }
+            get { return programOptions.OnlyProgramInUseRegions; }
+            set { programOptions.OnlyProgramInUseRegions = value; }
         }
 
         public TargetFreqType TargetFreq
         {
-            get { return programoptions.TargetFreq; }
-            set { programoptions.TargetFreq = value; }
+            get { return programOptions.TargetFreq; }
+            set { programOptions.TargetFreq = value; }
         }
 
         public ResetModeType ResetMode
@@ -320,19 +320,18 @@ namespace FL7Library
             // Reset mode lives in the low two bits of OptionalConfig, which covers all four
             // ResetModeType values (0 to 3). The setter overwrites the whole field, so any higher
             // config bits are cleared.
-            get { return (ResetModeType)(programoptions.OptionalConfig & 3); }
-            set { programoptions.OptionalConfig = (UInt32)(value) & 3; }
+            get { return (ResetModeType)(programOptions.OptionalConfig & 3); }
+            set { programOptions.OptionalConfig = (UInt32)(value) & 3; }
         }
 
 		// feasibility to generate time/date stamped log file names for the current session
         public void AutoNameLogFile()
         {
-            DateTime dt;
-            dt = DateTime.Now;
+            DateTime dt = DateTime.Now;
             // Month, day and time parts are not zero-padded and hour and minute are joined with no
             // separator, so 1:23 and 12:3 both give "123". Two calls within the same second give
             // the same name.
-            programoptions.LogFileName = "FL7_" + dt.Year + "_" + dt.Month + "_" +
+            programOptions.LogFileName = "FL7_" + dt.Year + "_" + dt.Month + "_" +
                 dt.Day + "_" + dt.Hour + dt.Minute + "_" + dt.Second + ".log";
         }
 
@@ -365,18 +364,18 @@ namespace FL7Library
         /// </summary>
         public FL7Class(UInt32 SessionID)
         {
-            programoptions.SessionId = SessionID;
-            programoptions.Comport = 1;
-            programoptions.TargetFreq = TargetFreqType.FREQ_AUTO_DETECT;
-            programoptions.Baudrate = (UInt32)115.2e3;
-            programoptions.MailLogOn = 0;
-            programoptions.ScreenLogOn = 0;
-            programoptions.OnlyProgramInUseRegions = EraseMethodType.CHIP_ERASE_METHOD;
-            programoptions.LogFileName = "FL7.log";
-            programoptions.OptionalConfig = 0;
-            programoptions.NumberOfPatchCodeRecord = 0;
+            programOptions.SessionId = SessionID;
+            programOptions.Comport = 1;
+            programOptions.TargetFreq = TargetFreqType.FREQ_AUTO_DETECT;
+            programOptions.Baudrate = 115200;
+            programOptions.MailLogOn = 0;
+            programOptions.ScreenLogOn = 0;
+            programOptions.OnlyProgramInUseRegions = EraseMethodType.CHIP_ERASE_METHOD;
+            programOptions.LogFileName = "FL7.log";
+            programOptions.OptionalConfig = 0;
+            programOptions.NumberOfPatchCodeRecord = 0;
             // Routes native progress messages to Callback, which raises EventCB.
-            programoptions.ProgressCallBackFunc = Callback;
+            programOptions.ProgressCallBackFunc = Callback;
         }
 
         /// <summary>
@@ -392,15 +391,14 @@ namespace FL7Library
 
             IntPtr PatchRecordPtr = IntPtr.Zero;
 
-            programoptions.IntelHexFileName = HexFile;
+            programOptions.IntelHexFileName = HexFile;
             // Raw data debug logging is forced off on every run, whatever was set before.
-            programoptions.DebugRawDataLogOn = 0;
+            programOptions.DebugRawDataLogOn = 0;
 
             if (linkedPatchCodeRecords.Any())
             {
-                programoptions.NumberOfPatchCodeRecord = (UInt32)linkedPatchCodeRecords.Count();
-                PatchCodeCmdType[] PatchRecord;
-                PatchRecord = new PatchCodeCmdType[programoptions.NumberOfPatchCodeRecord];
+                programOptions.NumberOfPatchCodeRecord = (UInt32)linkedPatchCodeRecords.Count();
+                PatchCodeCmdType[] PatchRecord = new PatchCodeCmdType[programOptions.NumberOfPatchCodeRecord];
                 linkedPatchCodeRecords.CopyTo(PatchRecord, 0);
 
                 // The native side expects one contiguous array, so the records are packed back to
@@ -418,20 +416,20 @@ namespace FL7Library
                     tempPtr = new IntPtr(tempPtr.ToInt32() + Marshal.SizeOf(PatchRecord[0]));
                 }
 
-                programoptions.PatchCodeRecord = PatchRecordPtr;
+                programOptions.PatchCodeRecord = PatchRecordPtr;
             }
             else
             {
-                programoptions.NumberOfPatchCodeRecord = 0;
-                programoptions.PatchCodeRecord = IntPtr.Zero;
+                programOptions.NumberOfPatchCodeRecord = 0;
+                programOptions.PatchCodeRecord = IntPtr.Zero;
             }
 
             // Set the FL7 Interface ProgramOptions Data Structure
-            ProgramOptionsStructSize = Marshal.SizeOf(programoptions);
+            ProgramOptionsStructSize = Marshal.SizeOf(programOptions);
             ProgramOptionsPtr = Marshal.AllocHGlobal(ProgramOptionsStructSize);
             // The marshalled copy holds native copies of the string fields; DestroyStructure below
             // releases them before FreeHGlobal frees the block.
-            Marshal.StructureToPtr(programoptions, ProgramOptionsPtr, false);
+            Marshal.StructureToPtr(programOptions, ProgramOptionsPtr, false);
 
             //Call the main program entry
             ErrorCode = NativeMethods.ProgramEntryPoint(ProgramOptionsPtr);

@@ -278,10 +278,10 @@ namespace FlashLoader
             EnableButton(bootModeButton, true);
         }
 
-        private string GetTimeEstimate(FL7Class.ProgressEventMessageType Message)
+        private string GetProgressText(FL7Class.ProgressEventMessageType Message)
         {
             // Percentages outside 0 to 100 are shown as 0; e.g. 37 is shown as "Completed: 37 %".
-            decimal progress = (decimal)Message.ProgressInd.Percent;
+            decimal progress = Message.ProgressInd.Percent;
             if ((progress < 0m) || (progress > 100m))
             {
                 progress = 0;
@@ -533,7 +533,7 @@ namespace FlashLoader
 
 				case FL7Class.ProgressEventType.DOWNLOAD_FLASHLOADER_PROGRSS_EVENT:
 					UpdateProgressBar((int)Message.ProgressInd.Percent);
-					UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+					UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
 
 				break;
 
@@ -585,7 +585,7 @@ namespace FlashLoader
                 case FL7Class.ProgressEventType.ERASE_SECTOR_PROGRESS_EVENT:
                     eraseTimer.Stop();
                     UpdateProgressBar((int)Message.ProgressInd.Percent);
-					UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+					UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
                     eraseTimer.Start();
                 break;
 
@@ -594,7 +594,7 @@ namespace FlashLoader
 				case FL7Class.ProgressEventType.ERASE_CHIP_PROGRESS_EVENT:
                     eraseTimer.Stop();
                     UpdateProgressBar((int)Message.ProgressInd.Percent);
-					UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+					UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
 
 				break;
 
@@ -632,7 +632,7 @@ namespace FlashLoader
 
 				case FL7Class.ProgressEventType.PROGRAMMING_PROGRSS_EVENT:
 					UpdateProgressBar((int)Message.ProgressInd.Percent);
-                    UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+                    UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
 				break;
 
 				case FL7Class.ProgressEventType.BEGIN_PROGRAMMING_PROGRSS_EVENT:

@@ -86,12 +86,12 @@ namespace UnifiedSupportTool.Tests
         private static void Raise(FL7Slot slot, params Ev[] events)
         {
             foreach (Ev e in events)
-                Ui.Field<FL7Class>(slot, "fl7").OnProgresEvent(new FL7Class.ProgressEventMessageType { ProgressInd = new FL7Class.ProgressIndType { Event = e } });
+                Ui.Field<FL7Class>(slot, "fl7").OnProgressEvent(new FL7Class.ProgressEventMessageType { ProgressInd = new FL7Class.ProgressIndType { Event = e } });
         }
 
         private static void RaiseError(FL7Slot slot)
         {
-            Ui.Field<FL7Class>(slot, "fl7").OnProgresEvent(new FL7Class.ProgressEventMessageType { ProgressErrorCodeInd = new FL7Class.ProgressErrorCodeIndType { Event = Ev.ERROR_CODE_PROGRESS_EVENT, ErrorCode = ErrorCodeType.IH_SYNTAX_ERROR } });
+            Ui.Field<FL7Class>(slot, "fl7").OnProgressEvent(new FL7Class.ProgressEventMessageType { ProgressErrorCodeInd = new FL7Class.ProgressErrorCodeIndType { Event = Ev.ERROR_CODE_PROGRESS_EVENT, ErrorCode = ErrorCodeType.IH_SYNTAX_ERROR } });
         }
 
         [Fact]
