@@ -76,24 +76,24 @@ namespace FlashLoader
         /// <returns>names of the ports whose hardware Id matches.</returns>
         private List<string> FindComPorts()
         {
-            List<string> temp_list = new List<string>();
+            List<string> portNames = new List<string>();
             string port = string.Empty;
 
             try
             {
-                using (ManagementObjectSearcher mos = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSSerial_PortName"))
-                using (ManagementObjectCollection ports = mos.Get())
-                foreach (ManagementObject mag in ports)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\WMI", "SELECT * FROM MSSerial_PortName"))
+                using (ManagementObjectCollection ports = searcher.Get())
+                foreach (ManagementObject portObject in ports)
                 {
-                    port = mag["InstanceName"].ToString();
+                    port = portObject["InstanceName"].ToString();
                     // The length check comes first so that Substring cannot throw on instance
                     // names shorter than the prefix. Hex letters are compared without regard to
                     // case.
                     if (port.Length >= hardwareId.Length && port.Substring(0, hardwareId.Length).Equals(hardwareId, StringComparison.OrdinalIgnoreCase))
                     {
-                        temp_list.Add(mag["PortName"].ToString());                        
+                        portNames.Add(portObject["PortName"].ToString());                        
                     }                    
-                    mag.Dispose();
+                    portObject.Dispose();
                 }
             }
             catch (ManagementException e)
@@ -102,15 +102,15 @@ namespace FlashLoader
                 // keeps the ports of the last scan, so a failed query reports no change.
                 if (e.ErrorCode == ManagementStatus.NotSupported)
                 {
-                    temp_list.Clear();
+                    portNames.Clear();
                 }
                 else
                 {
-                    temp_list = new List<string>(comPortList);
+                    portNames = new List<string>(comPortList);
                 }
             }
 
-            return (temp_list);
+            return (portNames);
         }
 
         private void UpdateComPortList(List<string> list)

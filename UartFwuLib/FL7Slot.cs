@@ -162,7 +162,7 @@ namespace UartFwuLib
                     break;
                 case FL7Class.ProgressEventType.DOWNLOAD_FLASHLOADER_PROGRSS_EVENT:
                     UpdateProgressBar((int)Message.ProgressInd.Percent);
-                    UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+                    UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
                     break;
                 case FL7Class.ProgressEventType.END_DOWNLOAD_FLASHLOADER_PROGRSS_EVENT:
                     // The erasing display is switched on by BEGIN_ERASE_PROGRESS_EVENT, not here.
@@ -191,14 +191,14 @@ namespace UartFwuLib
                     // after 3 s pass with no erase progress event.
                     eraseTimer.Stop();
                     UpdateProgressBar((int)Message.ProgressInd.Percent);
-                    UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+                    UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
                     eraseTimer.Start();
                     break;
 
                 case FL7Class.ProgressEventType.ERASE_CHIP_PROGRESS_EVENT:
                     eraseTimer.Stop();
                     UpdateProgressBar((int)Message.ProgressInd.Percent);
-                    UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+                    UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
                     eraseTimer.Start();
                     break;
                 case FL7Class.ProgressEventType.BEGIN_ERASE_PROGRESS_EVENT:
@@ -229,7 +229,7 @@ namespace UartFwuLib
             {
                 case FL7Class.ProgressEventType.PROGRAMMING_PROGRSS_EVENT: 
                     UpdateProgressBar((int)Message.ProgressInd.Percent);
-                    UpdateText(slotProgressInfoTextBox, GetTimeEstimate(Message));
+                    UpdateText(slotProgressInfoTextBox, GetProgressText(Message));
                     break;
                 case FL7Class.ProgressEventType.BEGIN_PROGRAMMING_PROGRSS_EVENT:
                     UpdateProgressStatus(FL7Slot.HandsetStateType.HANDSET_APPLYING);
@@ -332,7 +332,7 @@ namespace UartFwuLib
         /// <summary>
         /// Only the percent is reported, for example 42 gives "Completed: 42 %".
         /// </summary>
-        private string GetTimeEstimate(FL7Class.ProgressEventMessageType Message)
+        private string GetProgressText(FL7Class.ProgressEventMessageType Message)
         {
             decimal percent;
             string text;
