@@ -85,7 +85,7 @@ namespace BRIDATIA
                 while ((strLine = file.ReadLine()) != null)
                 {
                     // Both counters restart for each line so the check below sees only that line.
-                    int cfgIdx = 0;
+                    int quoteCount = 0;
                     int index = 0;
 
                     lines++;
@@ -93,21 +93,21 @@ namespace BRIDATIA
                     //count num of "
                     while ((idx = strLine.IndexOf('"', index)) != -1)
                     {
-                        cfgIdx++;
+                        quoteCount++;
                         index = idx + 1;
                     }
                     //remove ""
                     strLine = strLine.Replace("\"", "");
-                    int cfgCnt = 0;
+                    int commaCount = 0;
                     index = 0;
                     //count num of ,
                     while ((idx = strLine.IndexOf(',', index)) != -1)
                     {
-                        cfgCnt++;
+                        commaCount++;
                         index = idx + 1;
                     }
                     //each cfg item should be enclosed in "" and items separated by , (at least three items)
-                    if (cfgIdx != 2 * (cfgCnt + 1) || cfgIdx < 6)
+                    if (quoteCount != 2 * (commaCount + 1) || quoteCount < 6)
                     {
                         MessageBox.Show("CFG format NOT correct in line " + lines +
                                         "\nFormat: \"Model Name\",\"COM Port\", \"Flash Type\" !");
@@ -166,7 +166,7 @@ namespace BRIDATIA
             RefreshUi();
         }
 
-        // Check if input chavracters are illegal
+        // Check if input characters are illegal
         private bool IsValidFilename(string testName)
         {
             // Builds a character class from the escaped invalid file-name characters; an empty
@@ -222,7 +222,7 @@ namespace BRIDATIA
         #region UIEventHandlers
         private void saveButton_Click(object sender, EventArgs e)
         {
-            List<string[]> arr = new List<string[]>();
+            List<string[]> newModels = new List<string[]>();
             string[] newModel = new string[3];
             newModel[0] = enterDeviceNameTextBox.Text;
             if (MessageBox.Show("Save this configuration?", "Save", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -253,8 +253,8 @@ namespace BRIDATIA
                 }
                 else
                 {
-                    arr.Add(newModel);
-                    WriteCfgFile(arr, cfgFileName, true);
+                    newModels.Add(newModel);
+                    WriteCfgFile(newModels, cfgFileName, true);
                 }
 
                 // Reloads from disk so ModelNameArray and the drop-down match the file just

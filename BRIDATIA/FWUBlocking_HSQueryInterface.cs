@@ -41,8 +41,7 @@ namespace BRIDATIA
             FWUBlocking_GetVersIdFromSolbeTra FileVersion = new FWUBlocking_GetVersIdFromSolbeTra(FwuComm.LocalSettings.selectedFileFwVersion,
                                                                                                     FwuComm.LocalSettings.selectedFileFwBranch, HsType, 
                                                                                                         FwuComm.LocalSettings.isNightlyBuild);
-            FWUB_VersionIdType FileVersionID = FileVersion.GetVersion();
-            return FileVersionID;
+            return FileVersion.GetVersion();
         }
 
         /// <summary>
@@ -53,8 +52,7 @@ namespace BRIDATIA
         {
             FWUBlocking_GetVersIdFromSolbeTra HsVersion = new FWUBlocking_GetVersIdFromSolbeTra(FwuComm.LocalHSinfo.Version,
                                                                                                     FwuComm.LocalHSinfo.Branch, HsType, false);
-            FWUB_VersionIdType HsVersionID = HsVersion.GetVersion();
-            return HsVersionID;
+            return HsVersion.GetVersion();
         }
 
         /// <summary>
@@ -90,8 +88,7 @@ namespace BRIDATIA
             FWUBlocking_GetVersIdFromVersStrNEC FileVersion = new FWUBlocking_GetVersIdFromVersStrNEC(FwuComm.LocalSettings.selectedFileFwVersion,
                                                                                                     FwuComm.LocalSettings.selectedFileFwBranch, HsType,
                                                                                                         FwuComm.LocalSettings.isNightlyBuild, "");
-            FWUB_VersionIdType FileVersionID = FileVersion.GetVersion();
-            return FileVersionID;
+            return FileVersion.GetVersion();
         }
 
         FWUB_VersionIdType HSQueryInterface.GetVersionFromFWUComm(FwuCommunication FwuComm, string HsType)
@@ -101,8 +98,7 @@ namespace BRIDATIA
             FWUBlocking_GetVersIdFromVersStrNEC HsVersion = new FWUBlocking_GetVersIdFromVersStrNEC(FwuComm.LocalHSinfo.Version,
                                                                                                     FwuComm.LocalHSinfo.Branch, HsType, 
                                                                                                         false, FwuComm.LocalHSinfo.LinkDate);
-            FWUB_VersionIdType HsVersionID = HsVersion.GetVersion();
-            return HsVersionID;
+            return HsVersion.GetVersion();
         }
 
         FWUBlocking_UpdateResultType HSQueryInterface.UpdateAllowed(FWUB_VersionIdType CurrentVersion, FWUB_VersionIdType TargetVersion, ProductTypes Product)
@@ -129,8 +125,7 @@ namespace BRIDATIA
             FWUBlocking_GetVersIdFromVersStrNEC FileVersion = new FWUBlocking_GetVersIdFromVersStrNEC(FwuComm.LocalSettings.selectedFileFwVersion,
                                                                                                     FwuComm.LocalSettings.selectedFileFwBranch, HsType,
                                                                                                         FwuComm.LocalSettings.isNightlyBuild, "");
-            FWUB_VersionIdType FileVersionID = FileVersion.GetVersion();
-            return FileVersionID;
+            return FileVersion.GetVersion();
         }
 
         FWUB_VersionIdType HSQueryInterface.GetVersionFromFWUComm(FwuCommunication FwuComm, string HsType)
@@ -138,8 +133,7 @@ namespace BRIDATIA
             FWUBlocking_GetVersIdFromVersStrNEC HsVersion = new FWUBlocking_GetVersIdFromVersStrNEC(FwuComm.LocalHSinfo.Version,
                                                                                                     FwuComm.LocalHSinfo.Branch, HsType, 
                                                                                                         false, FwuComm.LocalHSinfo.LinkDate);
-            FWUB_VersionIdType HsVersionID = HsVersion.GetVersion();
-            return HsVersionID;
+            return HsVersion.GetVersion();
         }
 
         FWUBlocking_UpdateResultType HSQueryInterface.UpdateAllowed(FWUB_VersionIdType CurrentVersion, FWUB_VersionIdType TargetVersion, ProductTypes Product)

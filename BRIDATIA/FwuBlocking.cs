@@ -13,11 +13,11 @@ namespace BRIDATIA
         FwuCommunication FwuInfo;
         ProductTypes Product;
 
-        public FwuBlocking(FwuCommunication Fi)
+        public FwuBlocking(FwuCommunication fwuCommunication)
         {
 
-            HsType = Fi.LocalHSinfo.sProduct;
-            FwuInfo = Fi;
+            HsType = fwuCommunication.LocalHSinfo.sProduct;
+            FwuInfo = fwuCommunication;
             switch (HsType)
             {
                 case "8262DECT":

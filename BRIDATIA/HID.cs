@@ -1,5 +1,3 @@
-#define USING_WFF_GENERIC
-
 using System;
 
 namespace BRIDATIA
@@ -63,7 +61,7 @@ namespace BRIDATIA
             return base.writeSingleReportToDevice(outputBuffer);            
         }
 
-        public bool ReadSingleRaport(ref byte[] buf)
+        public bool ReadSingleReport(ref byte[] buf)
         {
             return base.readSingleReportFromDevice(ref buf);
         }

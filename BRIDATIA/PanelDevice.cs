@@ -703,7 +703,7 @@ namespace BRIDATIA
                     break;
                 }
 
-                if (FwuComm.LocalHid.ReadSingleRaport(ref bytes) == true)
+                if (FwuComm.LocalHid.ReadSingleReport(ref bytes) == true)
                 {
                     // A null result means the frame is not complete yet, so the loop reads more
                     // reports.

@@ -316,7 +316,7 @@ namespace Parallel_FWU
                 }
 
                 // Receive rapport
-                rxDataAvalaible = FwuComm.LocalHid.ReadSingleRaport(ref rx_usb_buf);
+                rxDataAvalaible = FwuComm.LocalHid.ReadSingleReport(ref rx_usb_buf);
 
                 // Parse rappport
                 if (rxDataAvalaible)
