@@ -95,7 +95,7 @@ namespace BRIDATIA
         private SlotManager slotManager;
 
         /// <summary>
-        /// The main construtor
+        /// The main constructor
         /// </summary>
         public MainForm(string autoUpdateFile, string autoUpdateModel)
         {
@@ -107,9 +107,9 @@ namespace BRIDATIA
             {
                 AutoUpdateModel = autoUpdateModel;
             }
-            var Appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            cfgFileName = Appdata + "\\UnifiedSupportTool\\ModelName.cfg";
-            defaultCfgFileName = Appdata + "\\UnifiedSupportTool\\DefaultModelName.cfg";
+            var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            cfgFileName = appData + "\\UnifiedSupportTool\\ModelName.cfg";
+            defaultCfgFileName = appData + "\\UnifiedSupportTool\\DefaultModelName.cfg";
 
             InitializeComponent();
             slotManager = new SlotManager();
@@ -122,7 +122,7 @@ namespace BRIDATIA
 
             // KeyPreview lets the form see F1 even when a child control has focus.
             KeyPreview = true;
-            KeyDown += new System.Windows.Forms.KeyEventHandler(Form1_KeyDown);
+            KeyDown += new System.Windows.Forms.KeyEventHandler(MainForm_KeyDown);
 
             //
             // usbSelectDownloadMenu1
@@ -152,15 +152,15 @@ namespace BRIDATIA
             // Hex file menu
             uartDownloadList.Add(this.uartSelectDownloadMenu1);
 
-            foreach (SelectDownloadMenu a in uartDownloadList)
+            foreach (SelectDownloadMenu menu in uartDownloadList)
             {
-                a.Enabled = false;
-                a.Hide();
+                menu.Enabled = false;
+                menu.Hide();
             }
-            foreach (SelectDownloadMenu a in usbDownloadList)
+            foreach (SelectDownloadMenu menu in usbDownloadList)
             {
-                a.Enabled = false;
-                a.Hide();
+                menu.Enabled = false;
+                menu.Hide();
             }
 
             if (!File.Exists(cfgFileName))
@@ -195,8 +195,8 @@ namespace BRIDATIA
 
             writer = LogWriter.Instance;
             writer.WriteToLog(logMainId + "Main form initialized");
-            uartManager = new FlashLoader.UartManager(4292, 0xEA60);
-            uartManager.deviceAddedEvent += DeviceAddedCallback; ;
+            uartManager = new FlashLoader.UartManager(0x10C4, 0xEA60);
+            uartManager.deviceAddedEvent += DeviceAddedCallback;
             uartManager.deviceRemovedEvent += DeviceRemovedCallback;
 
             string model = global::BRIDATIA.Properties.Settings.Default.SettingSelectedModel;
@@ -586,28 +586,28 @@ namespace BRIDATIA
                 // state are reused instead of taking a new slot.
                 if (e.Info.serialNumber != null && ListOfConnectedDevices.ContainsKey(e.Info.serialNumber))
                 {
-                    PanelDevice oldpanel = ListOfConnectedDevices[e.Info.serialNumber];
-                    oldpanel.Show();
+                    PanelDevice oldPanel = ListOfConnectedDevices[e.Info.serialNumber];
+                    oldPanel.Show();
                     RedrawPanels();
 
-                    oldpanel.AutoUpgrade = autoStart;
+                    oldPanel.AutoUpgrade = autoStart;
                     // The forced start button is left untouched while the panel is applying.
-                    if (oldpanel.State != HandsetStateType.HANDSET_APPLYING)
+                    if (oldPanel.State != HandsetStateType.HANDSET_APPLYING)
                     {
-                        oldpanel.EnableForcedStartButton(!autoStart);
+                        oldPanel.EnableForcedStartButton(!autoStart);
                     }
-                    oldpanel.PanelStatusFinal1.Hide();
-                    oldpanel.FwuComm.LocalHid.DeviceInformation = e.Info;
-                    oldpanel.FwuComm.LocalHid.OpenReadAndWriteHandles();
+                    oldPanel.PanelStatusFinal1.Hide();
+                    oldPanel.FwuComm.LocalHid.DeviceInformation = e.Info;
+                    oldPanel.FwuComm.LocalHid.OpenReadAndWriteHandles();
                     // A loaded image is handed over only when one exists; otherwise the panel
                     // keeps the buffer it already had.
                     if (usbSelectDownloadMenu1.Settings.memoryStream != null)
                     {
-                        oldpanel.FwuComm.LocalFwFileBuffer = usbSelectDownloadMenu1.FwFileBuffer;
-                        oldpanel.FwuComm.LocalSettings = usbSelectDownloadMenu1.Settings;
+                        oldPanel.FwuComm.LocalFwFileBuffer = usbSelectDownloadMenu1.FwFileBuffer;
+                        oldPanel.FwuComm.LocalSettings = usbSelectDownloadMenu1.Settings;
                     }
-                    oldpanel.StartUiBackgroundWorker();
-                    writer.WriteToLog(logMainId + oldpanel.HidPanelName + " reconnected");
+                    oldPanel.StartUiBackgroundWorker();
+                    writer.WriteToLog(logMainId + oldPanel.HidPanelName + " reconnected");
                     return;
                 }
                 if ((e.Info.serialNumber == null) || (e.Info.serialNumber == string.Empty))
@@ -698,7 +698,6 @@ namespace BRIDATIA
 
         private void NewBinFileCallback(object sender, EventArgs e)
         {
-            SelectDownloadMenu settingsControl = (SelectDownloadMenu)sender;
             if (CheckUsbSupport())
             {
                 DisplayUsbUpdateProcedureText();
@@ -764,15 +763,15 @@ namespace BRIDATIA
             // check.
             lock (_syncRoot) //only one device/event handler can be created at a time
             {
-                FL7Slot dev = new FL7Slot(e.Port, modelNameArray);
-                dev.deviceSelectedEvent += DeviceSelectedCallback;
-                dev.updateCompletedEvent += Controltabs;
-                dev.Model = Config.HandsetList[SelectedHandsetIndex].Name;
-                dev.FileName = hexFile;
+                FL7Slot newSlot = new FL7Slot(e.Port, modelNameArray);
+                newSlot.deviceSelectedEvent += DeviceSelectedCallback;
+                newSlot.updateCompletedEvent += Controltabs;
+                newSlot.Model = Config.HandsetList[SelectedHandsetIndex].Name;
+                newSlot.FileName = hexFile;
 
 
                 //get slot number for the device
-                bool foundFreeSlot = true, slotChecker;
+                bool needsNewSlot = true, slotIsFree;
                 // A new slot takes the lowest free number between 1 and the highest number in use.
                 // Labels are parsed as integers, so they must stay numeric. With labels 1 and 3,
                 // the new slot gets 2; with 1 and 2 there is no gap, and the new slot gets the
@@ -788,25 +787,25 @@ namespace BRIDATIA
                 }
                 while (slotNumber <= maxCurrentSlot)
                 {
-                    slotChecker = true;
+                    slotIsFree = true;
                     foreach (object obj in connectedDevices.Values)
                     {
                         if (slotNumber.ToString().Equals(((FL7Slot)obj).SlotNumberLabel))
                         {
-                            slotChecker = false;
+                            slotIsFree = false;
                             break;
                         }
                     }
-                    if (slotChecker)
+                    if (slotIsFree)
                     {
-                        dev.SlotNumberLabel = slotNumber.ToString();
-                        foundFreeSlot = false;
+                        newSlot.SlotNumberLabel = slotNumber.ToString();
+                        needsNewSlot = false;
                         numberOfUarts += 1;
                         break;
                     }
                     slotNumber++;
                 }
-                if (foundFreeSlot)
+                if (needsNewSlot)
                 {
                     // At the limit the counter is still raised and the port is not added, because
                     // DeviceRemovedCallback lowers the counter for every removal, listed or not.
@@ -822,10 +821,10 @@ namespace BRIDATIA
                     numberOfUarts += 1;
                     // The appended label equals the count, which relies on labels 1 to count all
                     // being taken, as the gap search above has just found.
-                    dev.SlotNumberLabel = numberOfUarts.ToString();
+                    newSlot.SlotNumberLabel = numberOfUarts.ToString();
                 }
 
-                connectedDevices.Add(e.Port, dev);
+                connectedDevices.Add(e.Port, newSlot);
                 // The event can arrive off the UI thread, and the layout touches controls, so it
                 // is marshalled over without waiting: the UI thread may itself be waiting for the
                 // lock in Controltabs. There it takes the lock to lay out the slots.
@@ -1025,8 +1024,7 @@ namespace BRIDATIA
         /// <param name="e">The arguments related to the event</param>
         public void OnApplicationExit(object sender, EventArgs e)
         {
-            string str = logMainId + "User exited the application";
-            writer.WriteToLog(str);
+            writer.WriteToLog(logMainId + "User exited the application");
         }
 
         /// <summary>
@@ -1034,9 +1032,9 @@ namespace BRIDATIA
         /// </summary>
         /// <param name="sender">The object sending the event</param>
         /// <param name="e">The arguments related to the event</param>
-        private void Form1_KeyDown(object sender, KeyEventArgs e)
+        private void MainForm_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode.ToString() == "F1")
+            if (e.KeyCode == Keys.F1)
             {
                 HelpBox helpBox = new HelpBox();
                 helpBox.Show();
@@ -1142,7 +1140,7 @@ namespace BRIDATIA
         private void DisplayGenericUartUpdateProcedureText()
         {
             InfoBoxText = "\n";
-            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name.ToString() + "\n";
+            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name + "\n";
             InfoBoxText += "\n";
             InfoBoxText += "UART update procedure:\n";
             InfoBoxText += "\n";
@@ -1167,7 +1165,7 @@ namespace BRIDATIA
         private void DisplayOnOffButtonUartUpdateProcedureText()
         {
             InfoBoxText = "\n";
-            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name.ToString() + "\n";
+            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name + "\n";
             InfoBoxText += "\n";
             InfoBoxText += "UART update procedure:\n";
             InfoBoxText += "\n";
@@ -1192,7 +1190,7 @@ namespace BRIDATIA
         private void DisplayIntercomDECTUartUpdateProcedureText()
         {
             InfoBoxText = "\n";
-            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name.ToString() + "\n";
+            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name + "\n";
             InfoBoxText += "\n";
             InfoBoxText += "UART update procedure:\n";
             InfoBoxText += "\n";
@@ -1216,7 +1214,7 @@ namespace BRIDATIA
         private void DisplayUsbUpdateProcedureText()
         {
             InfoBoxText = "\n";
-            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name.ToString() + "\n";
+            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name + "\n";
             InfoBoxText += "\n";
             InfoBoxText += "Usb update procedure:\n";
             InfoBoxText += "\n";
@@ -1292,7 +1290,6 @@ namespace BRIDATIA
             // read, it shows the exception message and returns false; dataArray then holds only
             // the lines read before the failure. A format error never returns; it exits the
             // process.
-            int lineCount = 0;
             dataArray = new List<string[]>();
             try
             {
@@ -1332,7 +1329,6 @@ namespace BRIDATIA
                         Environment.Exit(1);
                     }
                     dataArray.Add(line.Split(','));
-                    lineCount++;
                 }
                 return true;
             }
@@ -1352,8 +1348,8 @@ namespace BRIDATIA
                 using (StreamWriter fileWrite = new StreamWriter(fileName))
                 for (int i = 0; i < dataArray.Count; i++)
                 {
-                    string l = "\"" + dataArray[i][0] + "\",\"" + dataArray[i][1] + "\",\"" + dataArray[i][2] + "\",\"" + dataArray[i][3] + "\",\"" + dataArray[i][4] + "\"";
-                    fileWrite.WriteLine(l);
+                    string row = "\"" + dataArray[i][0] + "\",\"" + dataArray[i][1] + "\",\"" + dataArray[i][2] + "\",\"" + dataArray[i][3] + "\",\"" + dataArray[i][4] + "\"";
+                    fileWrite.WriteLine(row);
                 }
                 return true;
             }
@@ -1486,8 +1482,8 @@ namespace BRIDATIA
                 }
                 foreach (object obj in connectedDevices.Values)
                 {
-                    FL7Slot uartslot = (FL7Slot)obj;
-                    switch (uartslot.State)
+                    FL7Slot uartSlot = (FL7Slot)obj;
+                    switch (uartSlot.State)
                     {
                         case FL7Slot.HandsetStateType.HANDSET_ERASING:
                         case FL7Slot.HandsetStateType.HANDSET_TRANSFERING:
@@ -1572,7 +1568,7 @@ namespace BRIDATIA
             {
                 item.Checked = false;
             }
-            (menu).Checked = true;
+            menu.Checked = true;
             if (menu != null)
             {
                 // The menu position equals the index in Config.HandsetList, because

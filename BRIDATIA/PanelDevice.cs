@@ -25,7 +25,7 @@ namespace BRIDATIA
         private int packagesPerPercentage;
         private int packageNr = 0;
         private HandsetStateType state;
-        private bool updatedRequired = false;
+        private bool updateRequired = false;
 
         private System.Timers.Timer timerWorkerStart;
         private System.Threading.SynchronizationContext uiContext;
@@ -412,7 +412,7 @@ namespace BRIDATIA
         }
 
         /// <summary>
-        /// Force Start buttons callbck
+        /// Force Start button's callback
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -429,7 +429,7 @@ namespace BRIDATIA
                 panelStatusFinal1.Hide();
                 panelStatusProgress.SetProgressToErasing(0);
                 State = HandsetStateType.HANDSET_ERASING;
-                updatedRequired = true;
+                updateRequired = true;
 
                 // Check if we should reset the EEPROM when finalizing the update
                 HandleBgrProjectChange();
@@ -531,7 +531,7 @@ namespace BRIDATIA
                     State = HandsetStateType.HANDSET_TRANSFERING;
                     break;
                 case RosPrimitiveType.SERIAL_FWU_PACKET_CFM:
-                    panelStatusProgress.SetProgressValue(GetProgessPercentage());
+                    panelStatusProgress.SetProgressValue(GetProgressPercentage());
                     break;
                 case RosPrimitiveType.SERIAL_FWU_ERASE_CFM:
                     UpdateInProgress = true;
@@ -566,7 +566,7 @@ namespace BRIDATIA
                                     PanelStatusProgressHide();
                                     panelStatusFinal1.SetToCompleted();
 
-                                    if (updatedRequired)
+                                    if (updateRequired)
                                     {
                                         string restartmsg = "";
 
@@ -576,7 +576,7 @@ namespace BRIDATIA
                                         }
 
                                         this.TextBoxProgressInfoText = restartmsg;
-                                        updatedRequired = false;
+                                        updateRequired = false;
                                     }
                                     else
                                     {
@@ -621,7 +621,7 @@ namespace BRIDATIA
         }
 
         /// <summary>
-        /// Handle Transsfer status
+        /// Handles the transfer status
         /// </summary>
         /// <param name="status"></param>
         private void TransferStatus(Byte status)
@@ -666,7 +666,7 @@ namespace BRIDATIA
         /// <summary>
         /// Computes the transfer progress shown on the bar.
         /// </summary>
-        private int GetProgessPercentage()
+        private int GetProgressPercentage()
         {
             // Integer division, so the percentage rounds down. Example: package 59 with 20
             // packages per percent shows 2. Before any start confirmation packagesPerPercentage is
@@ -693,7 +693,6 @@ namespace BRIDATIA
 
             //This request must be after updatetimer startup
             this.FwuComm.RequestSerialFwuInfo();
-            workerOwn = (BackgroundWorker)sender;
 
             while (true)
             {
@@ -738,7 +737,7 @@ namespace BRIDATIA
                             case RosPrimitiveType.SERIAL_FWU_PACKET_CFM:
                                 // Reports progress only on whole-percent boundaries so the UI
                                 // thread is not flooded with one message per package.
-                                if (packageNr % (int)packagesPerPercentage == 0)
+                                if (packageNr % packagesPerPercentage == 0)
                                     workerOwn.ReportProgress(0, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_PACKET_CFM, packageNr));
 
                                 // Every second percent the slot and progress are pushed to the
@@ -746,7 +745,7 @@ namespace BRIDATIA
                                 // every 40 packages.
                                 if (packageNr % (packagesPerPercentage * 2) == 0)
                                 {
-                                    FwuComm.HandleSerialFwuUiSlotInfoInd(hidPanelId, GetProgessPercentage());
+                                    FwuComm.HandleSerialFwuUiSlotInfoInd(hidPanelId, GetProgressPercentage());
                                     // The pause blocks the read loop, so no reports are read
                                     // during these 200 ms.
                                     System.Threading.Thread.Sleep(200); // Sleep a little in order to give the handset time to handle the user interface indication event
@@ -785,7 +784,7 @@ namespace BRIDATIA
                                                         if (IsBridatiaSupported())
                                                         {
                                                             State = HandsetStateType.HANDSET_ERASING;
-                                                            updatedRequired = true;
+                                                            updateRequired = true;
 
                                                             FwuComm.RequestSerialFwuErase();
                                                         }
@@ -810,7 +809,7 @@ namespace BRIDATIA
                                                     {
                                                         // When no defaulting of the EEPROM is required we can proceed as usual
                                                         State = HandsetStateType.HANDSET_UPDATE_COMPLETED;
-                                                        updatedRequired = false;
+                                                        updateRequired = false;
                                                     }
                                                 }
                                                 break;
@@ -872,15 +871,15 @@ namespace BRIDATIA
                                 break;
                             case RosPrimitiveType.SERIAL_FWU_ERASE_CFM:
                                 {
-                                    UInt16 EraseProgress = FwuComm.HandleSerialFwuEraseCfm(receiveFrame);
+                                    UInt16 eraseProgress = FwuComm.HandleSerialFwuEraseCfm(receiveFrame);
                                     // The sleep in milliseconds reuses the tick constant, so each
                                     // erase confirmation costs 5 ms in the read loop.
                                     System.Threading.Thread.Sleep(PACKAGES_PER_ERASE_PROGRESS_BAR_TICK);
 
                                     // Only erase values that are multiples of 5 reach the progress
                                     // bar. Any other values are read but not shown.
-                                    if (EraseProgress % PACKAGES_PER_ERASE_PROGRESS_BAR_TICK == 0)
-                                        workerOwn.ReportProgress(0, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_ERASE_CFM, EraseProgress));
+                                    if (eraseProgress % PACKAGES_PER_ERASE_PROGRESS_BAR_TICK == 0)
+                                        workerOwn.ReportProgress(0, new ProgressInfo(RosPrimitiveType.SERIAL_FWU_ERASE_CFM, eraseProgress));
                                 }
                                 break;
                             case RosPrimitiveType.SERIAL_FWU_FINISH_CFM:
@@ -891,7 +890,7 @@ namespace BRIDATIA
                                 break;
                             case RosPrimitiveType.SERIAL_FWU_UI_SLOT_INFO_REQ:
                                 {
-                                    FwuComm.HandleSerialFwuUiSlotInfoReq(hidPanelId, GetProgessPercentage());
+                                    FwuComm.HandleSerialFwuUiSlotInfoReq(hidPanelId, GetProgressPercentage());
                                 }
                                 break;
                             case RosPrimitiveType.ALVOVIK_EAP_HW_TEST_CFM:

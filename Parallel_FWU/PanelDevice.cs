@@ -98,7 +98,7 @@ namespace Parallel_FWU
 
         private HandsetStateType state;
         
-        private bool updatedRequired;
+        private bool updateRequired;
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.RichTextBox deviceInfoTextBox;
@@ -365,7 +365,7 @@ namespace Parallel_FWU
                                     // the loop pauses 200 ms after it.
                                     if (packageNr % (packagesPerPercentage * 2) == 0)
                                     {
-                                        FwuComm.HandleSerialFwuUiSlotInfoInd(hidPanelId, GetProgessPercentage());
+                                        FwuComm.HandleSerialFwuUiSlotInfoInd(hidPanelId, GetProgressPercentage());
                                         Thread.Sleep(200);
                                     }
 
@@ -404,7 +404,7 @@ namespace Parallel_FWU
                                                         if (IsBridatiaSupported())
                                                         {
                                                             State = HandsetStateType.HANDSET_ERASING;
-                                                            updatedRequired = true;
+                                                            updateRequired = true;
                                                             FwuComm.RequestSerialFwuErase();
                                                         }
                                                         else
@@ -417,7 +417,7 @@ namespace Parallel_FWU
                                                 // Same version and branch: the handset already runs
                                                 // the selected firmware.
                                                 State = HandsetStateType.HANDSET_UPDATE_COMPLETED;
-                                                updatedRequired = false;
+                                                updateRequired = false;
                                                 break;
                                             case HandsetStateType.HANDSET_UPDATE_COMPLETED:
                                                 FwuComm.StopTimers();
@@ -494,7 +494,7 @@ namespace Parallel_FWU
 
                                 case PrimitiveType.SERIAL_FWU_UI_SLOT_INFO_REQ:
 
-                                    FwuComm.HandleSerialFwuUiSlotInfoReq(hidPanelId, GetProgessPercentage());
+                                    FwuComm.HandleSerialFwuUiSlotInfoReq(hidPanelId, GetProgressPercentage());
                                     break;
 
                                 case PrimitiveType.ALVOVIK_EAP_HW_TEST_CFM:
@@ -555,7 +555,7 @@ namespace Parallel_FWU
                     State = HandsetStateType.HANDSET_TRANSFERING;
                     break;
                 case PrimitiveType.SERIAL_FWU_PACKET_CFM:
-                    PanelStatusProgress.ColorProgressbar1.Value = GetProgessPercentage();
+                    PanelStatusProgress.ColorProgressbar1.Value = GetProgressPercentage();
                     break;
 
                 case PrimitiveType.SERIAL_FWU_INFO_CFM:
@@ -574,14 +574,14 @@ namespace Parallel_FWU
                                 this.PanelStatusFinal1.SetToCompleted();
                                 // The reboot note is only shown right after this tool has updated
                                 // the handset, not when it already had the firmware.
-                                if (updatedRequired)
+                                if (updateRequired)
                                 {
 
                                     if (FwuComm.LocalSettings.rebootsOnCompletion)
                                     {
                                         TextBoxProgressInfo.Text = "Handset will reboot when removed";
                                     }
-                                    updatedRequired = false;
+                                    updateRequired = false;
                                 }
                                 else
                                 {
@@ -671,7 +671,7 @@ namespace Parallel_FWU
         /// Returns 0 before a transfer has set packagesPerPercentage, which also avoids dividing by
         /// zero.
         /// </summary>
-        private int GetProgessPercentage()
+        private int GetProgressPercentage()
         {
             if (packagesPerPercentage == 0)
             {
@@ -703,7 +703,7 @@ namespace Parallel_FWU
                 this.panelStatusProgress.Show();
 
                 State = HandsetStateType.HANDSET_ERASING;
-                updatedRequired = true;
+                updateRequired = true;
                 FwuComm.RequestSerialFwuErase();
             }
             else

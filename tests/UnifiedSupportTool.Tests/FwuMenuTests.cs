@@ -85,7 +85,7 @@ namespace UnifiedSupportTool.Tests
             {
                 Click(form, "helpHelpToolStripMenuItem");
                 Click(form, "helpAboutToolStripMenuItem");
-                Ui.Call(form, "Form1_KeyDown", form, new KeyEventArgs(Keys.F1));
+                Ui.Call(form, "MainForm_KeyDown", form, new KeyEventArgs(Keys.F1));
                 Click(form, "configurationToolStripMenuItem");
                 var open = Application.OpenForms.Cast<Form>().ToList();
                 Assert.Equal(2, open.OfType<HelpBox>().Count());
