@@ -16,16 +16,16 @@ namespace Parallel_FWU
         {
             // Only the first argument is used, as a firmware file path. Any further arguments are
             // ignored.
-            string AutoUpdateFile = "";
+            string autoUpdateFile = "";
             if(args.Length != 0)
             {
-                AutoUpdateFile = args[0];
+                autoUpdateFile = args[0];
 
             }
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false); 
-            Application.Run(new global::BRIDATIA.MainForm(AutoUpdateFile, ""));
+            Application.Run(new global::BRIDATIA.MainForm(autoUpdateFile, ""));
         }
     }
 }

@@ -44,17 +44,17 @@ namespace Parallel_FWU
 
         private UInt16 Decode_ReleaseMajor()
         {
-            UInt16 release_major = 0;
+            UInt16 releaseMajor = 0;
 
 
             // Major comes from the last kept character. For a kept version "5184", major is 4.
             if (version != "" && Char.IsNumber(version, 3))
             {
                 Double conv = Char.GetNumericValue(version[3]);
-                release_major = System.Convert.ToUInt16(conv);
+                releaseMajor = System.Convert.ToUInt16(conv);
             }
 
-            return release_major;
+            return releaseMajor;
         }
 
         private UInt16 Decode_ReleaseMinor()
@@ -89,18 +89,18 @@ namespace Parallel_FWU
         /// </summary>
         private UInt16 Decode_DevelopmentVersion()
         {
-            UInt16 Development = 1;
+            UInt16 development = 1;
             char ProductId = GetProductIdforHS(HsType);
 
             // All-zero version and branch strings count as a development build.
             if (version == "0000" && branch == "0000")
             {
-                Development = 1;
+                development = 1;
             }
             else if (version != "" && version[0] == ProductId && version[2] == '8')
-                Development = 0;
+                development = 0;
 
-            return Development;
+            return development;
         }
 
         #region Get Product ID for HS type

@@ -11,15 +11,12 @@ namespace Parallel_FWU
     {
         FWUB_VersionIdType HSQueryInterface.GetVersionFromFWUFile(FwuCommunication FwuComm, string HsType)
         {
-            FWUB_VersionIdType Version = new FWUB_VersionIdType(0,0,0,0);
-            return Version;
+            return new FWUB_VersionIdType(0, 0, 0, 0);
         }
 
         FWUB_VersionIdType HSQueryInterface.GetVersionFromFWUComm(FwuCommunication FwuComm, string HsType)
         {
-            FWUB_VersionIdType Version = new FWUB_VersionIdType(0, 0, 0, 0);
-            return Version;
-
+            return new FWUB_VersionIdType(0, 0, 0, 0);
         }
         FWUBlocking_UpdateResultType HSQueryInterface.UpdateAllowed(FWUB_VersionIdType CurrentVersion, FWUB_VersionIdType TargetVersion)
         {

@@ -152,9 +152,9 @@ namespace Parallel_FWU
             usbSelectDownloadMenu1 = new SelectDownloadMenu(SelectDownloadMenu.FileType.BIN_FILE);
             uartSelectDownloadMenu1 = new SelectDownloadMenu(SelectDownloadMenu.FileType.HEX_FILE);
 
-            // KeyPreview lets F1 reach Form1_KeyDown even when a child control has focus.
+            // KeyPreview lets F1 reach MainForm_KeyDown even when a child control has focus.
             this.KeyPreview = true;
-            this.KeyDown += new KeyEventHandler(Form1_KeyDown);
+            this.KeyDown += new KeyEventHandler(MainForm_KeyDown);
             usbSelectDownloadMenu1.DeviceName = "Binary file";
             usbSelectDownloadMenu1.Index = 0;
             usbSelectDownloadMenu1.Location = new System.Drawing.Point(3, 21);
@@ -467,20 +467,20 @@ namespace Parallel_FWU
         private PanelDevice FindHidInList(string value, searchUsing searchMethod)
         {
             PanelDevice foundDevice = null;
-            int tempCount = 0;
+            int matchCount = 0;
             if (searchMethod == searchUsing.SerialNumber)
             {
                 foreach (var device in ListOfConnectedDevices.Values)
                 {
                     if (device.FwuComm.LocalHid.DeviceInformation.serialNumber == value)
                     {
-                        tempCount++;
+                        matchCount++;
                         foundDevice = device;
                     }
                 }
-                if (tempCount > 1)
+                if (matchCount > 1)
                 {
-                    writer.WriteToLog("ERROR: " + tempCount.ToString() + " device same serial number are connected");
+                    writer.WriteToLog("ERROR: " + matchCount.ToString() + " device same serial number are connected");
                 }
             }
             else
@@ -489,13 +489,13 @@ namespace Parallel_FWU
                 {
                     if (device.FwuComm.LocalHid.DeviceInformation.devicePathName == value)
                     {
-                        tempCount++;
+                        matchCount++;
                         foundDevice = device;
                     }
                 }
-                if (tempCount > 1)
+                if (matchCount > 1)
                 {
-                    writer.WriteToLog("ERROR: " + tempCount.ToString() + " device same device path are connected");
+                    writer.WriteToLog("ERROR: " + matchCount.ToString() + " device same device path are connected");
                 }
             }
             return foundDevice;
@@ -804,9 +804,9 @@ namespace Parallel_FWU
             // Update file for all device
             foreach (var device in connectedDevices.Values)
             {
-                FL7Slot corDevice = (FL7Slot)device;
-                corDevice.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
-                corDevice.FileName = hexFile;
+                FL7Slot slot = (FL7Slot)device;
+                slot.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
+                slot.FileName = hexFile;
             }
         }
         #endregion
@@ -1051,17 +1051,17 @@ namespace Parallel_FWU
         {
             // The menu item does not check itself: the state is flipped here, saved to user
             // settings, and takes effect at the next redraw.
-            string logtmp = logMainId + "Auto arrange changed to ";
+            string logText = logMainId + "Auto arrange changed to ";
 
             if (preferencesAutoToolStripMenuItem.Checked == true)
             {
-                writer.WriteToLog(logtmp + "OFF");
+                writer.WriteToLog(logText + "OFF");
                 this.preferencesAutoToolStripMenuItem.CheckState = CheckState.Unchecked;
                 autoArrange = false;
             }
             else
             {
-                writer.WriteToLog(logtmp + "ON");
+                writer.WriteToLog(logText + "ON");
                 this.preferencesAutoToolStripMenuItem.CheckState = CheckState.Checked;
                 autoArrange = true;
             }
@@ -1085,8 +1085,7 @@ namespace Parallel_FWU
         
         public void OnApplicationExit(object sender, EventArgs e)
         {
-            string logtmp = logMainId + "User exited the application";
-            writer.WriteToLog(logtmp);
+            writer.WriteToLog(logMainId + "User exited the application");
         }
 
         /// <summary>
@@ -1094,10 +1093,10 @@ namespace Parallel_FWU
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void Form1_KeyDown(object sender, KeyEventArgs e)
+        void MainForm_KeyDown(object sender, KeyEventArgs e)
         {
             // open help box if F1 is pressed
-            if (e.KeyCode.ToString() == "F1")
+            if (e.KeyCode == Keys.F1)
             {
                 HelpBox helpBox = new HelpBox();
                 helpBox.Show();
@@ -1127,7 +1126,7 @@ namespace Parallel_FWU
         private void modeTabControl_SelectedIndexChanged(object sender, EventArgs e)
         {
             bool isUsbSupport = CheckUsbSupport();
-            FL7Slot corDevice;
+            FL7Slot slot;
 
             switch (modeTabControl.SelectedIndex)
             {
@@ -1157,8 +1156,8 @@ namespace Parallel_FWU
 
                     foreach (var device in connectedDevices.Values)// update device name
                     {
-                        corDevice = (FL7Slot)device;
-                        corDevice.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
+                        slot = (FL7Slot)device;
+                        slot.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
                     }
 
                     // The USB warning does not apply in UART mode.
@@ -1181,7 +1180,7 @@ namespace Parallel_FWU
             // string property. Each append rewrites the whole text box.
             this.InfoBoxText = '\n' + string.Empty;
 
-            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name.ToString() + '\n';
+            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name + '\n';
 
             InfoBoxText += '\n' + string.Empty;
             InfoBoxText += "Uart update procedure:" + '\n' + string.Empty;
@@ -1209,7 +1208,7 @@ namespace Parallel_FWU
             this.InfoBoxText = '\n' + string.Empty;
 
             // SelectedHandsetIndex must be a valid index into Config.HandsetList.
-            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name.ToString() + '\n';
+            InfoBoxText += "Selected model: " + Config.HandsetList[SelectedHandsetIndex].Name + '\n';
 
             InfoBoxText += '\n' + string.Empty;
             InfoBoxText += "Usb update procedure:" + '\n' + string.Empty;
@@ -1560,7 +1559,7 @@ namespace Parallel_FWU
         {
             ToolStripMenuItem menu = sender as ToolStripMenuItem;
 
-            int chooseMenu = -1;
+            int newHandsetIndex = -1;
 
             bool isUsbSupport = false;
 
@@ -1579,19 +1578,19 @@ namespace Parallel_FWU
                 ToolStripDropDownItem dropDownMenu = menu.OwnerItem as ToolStripDropDownItem;
                 // The position in the Model menu equals the index in Config.HandsetList, because
                 // AddModelsToMenu adds entries in list order and the menu holds nothing else.
-                chooseMenu = dropDownMenu.DropDownItems.IndexOf(menu);
+                newHandsetIndex = dropDownMenu.DropDownItems.IndexOf(menu);
             }
 
-            SERIAL_FWU_VID = Convert.ToUInt16(Config.HandsetList[chooseMenu].UsbConfig.Vid, 16);
-            SERIAL_FWU_PID = Convert.ToUInt16(Config.HandsetList[chooseMenu].UsbConfig.Pid, 16);
-            SelectedHandsetIndex = chooseMenu;
+            SERIAL_FWU_VID = Convert.ToUInt16(Config.HandsetList[newHandsetIndex].UsbConfig.Vid, 16);
+            SERIAL_FWU_PID = Convert.ToUInt16(Config.HandsetList[newHandsetIndex].UsbConfig.Pid, 16);
+            SelectedHandsetIndex = newHandsetIndex;
 
-            FL7Slot corDevice;
+            FL7Slot slot;
 
             foreach (var device in connectedDevices.Values)// update device name
             {
-                corDevice = (FL7Slot)device;
-                corDevice.Model = Config.HandsetList[SelectedHandsetIndex].Name;
+                slot = (FL7Slot)device;
+                slot.Model = Config.HandsetList[SelectedHandsetIndex].Name;
             }
 
             // Saved so that the next start selects this model again.
@@ -1619,8 +1618,8 @@ namespace Parallel_FWU
 
                     foreach (var device in connectedDevices.Values)// update device name
                     {
-                        corDevice = (FL7Slot)device;
-                        corDevice.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
+                        slot = (FL7Slot)device;
+                        slot.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
                     }
                     break;
             }
@@ -1631,9 +1630,9 @@ namespace Parallel_FWU
 
             foreach (var device in connectedDevices.Values)// update device name
             {
-                corDevice = (FL7Slot)device;
-                corDevice.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
-                corDevice.FileName = null;
+                slot = (FL7Slot)device;
+                slot.DeviceName = Config.HandsetList[SelectedHandsetIndex].Name;
+                slot.FileName = null;
             }
 
             AddUsbManager();

@@ -295,7 +295,7 @@ namespace Parallel_FWU
         /// </summary>
         private void BackgroundTask(object sender, DoWorkEventArgs e)
         {
-            bool rxDataAvalaible;
+            bool rxDataAvailable;
             // Receive buffer for a single report; AssembleFrame returns null until a full frame
             // has been collected.
             byte[] rx_usb_buf = new byte[63];
@@ -316,10 +316,10 @@ namespace Parallel_FWU
                 }
 
                 // Receive rapport
-                rxDataAvalaible = FwuComm.LocalHid.ReadSingleReport(ref rx_usb_buf);
+                rxDataAvailable = FwuComm.LocalHid.ReadSingleReport(ref rx_usb_buf);
 
                 // Parse rappport
-                if (rxDataAvalaible)
+                if (rxDataAvailable)
                 {
                     rxFrame = FwuComm.AlvovikEap.AssembleFrame(rx_usb_buf);
 
